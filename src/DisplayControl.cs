@@ -119,6 +119,7 @@ namespace IntegratedVision
             // Set the rotate icon now so it matches the orientation the display already has.
             SetIcon(BtnRotateImage, imgRotate);
             buttonPanel.Controls.Add(TbControl);
+            timerGUI.Start();
 
             // Set Event-Handlers
             EzbDisplay.Display.ImageOrientationChanged += InSightDisplay_ImageOrientationChanged;

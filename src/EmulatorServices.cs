@@ -44,8 +44,15 @@ namespace IntegratedVision
             ProcTimer.Enabled = true;
             ProcTimer.Tick += ProcTimer_Tick;
 
-            // Enable image sending from emulator
-            UnlockImageSending();
+            // Enable image sending from emulator. A key that cannot be decoded leaves image
+            // sending locked and initialization goes on.
+            try
+            {
+                UnlockImageSending();
+            }
+            catch (FormatException)
+            {
+            }
 
             string assemblyFolder = Cognex.Explorer.InSight.InSightOptions.Options.CustomEmulatorPath;
             string emulatorPath = Path.Combine(assemblyFolder, EmulatorExecutable);

@@ -78,6 +78,9 @@ namespace IntegratedVision
                 var initTask = CameraManager.Initialize();
                 IntegratedVisionCommands.Initialize();
                 var closebutton = CommandBarButton.FromID("Close");
+                // Removed first, so that a second Vision start does not run Close twice.
+                closebutton.UpdateCommandUI -= closebutton_UpdateCommandUI;
+                closebutton.ExecuteCommand -= closebutton_ExecuteCommand;
                 closebutton.UpdateCommandUI += closebutton_UpdateCommandUI;
                 closebutton.ExecuteCommand += closebutton_ExecuteCommand;
 

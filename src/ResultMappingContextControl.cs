@@ -1152,10 +1152,10 @@ namespace IntegratedVision
                         results = multiplicity;
                     }
                     var tag = ResultMappingService.Instance.GetTag(EZSystem, group, value);
-                    // Results that depend on A0 are written as dynamic arrays and all others as
-                    // single dynamic values; every extra result of the item gets the same kind.
+                    // Results that depend on A0 are written as tags and all others as constant
+                    // tags; every extra result of the item gets the same kind.
                     var tagValueType = ResultMappingService.Instance.DependsOnA0(EZSystem, tag)
-                        ? Value.Types.DynamicArray : Value.Types.DynamicValue;
+                        ? Value.Types.Tag : Value.Types.ConstantTag;
                     values.Add(new Value(tagValueType, ResultMappingService.TagName(group, value)));
                     values.AddRange(result.MultipleResults.Select(
                         r => new Value(tagValueType, ResultMappingService.TagName(group, r))));

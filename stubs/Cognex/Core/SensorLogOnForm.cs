@@ -1,0 +1,70 @@
+// Stand-in for the vision library: the sensor logon form (user, password, remember; Log On and Log Off).
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace Cognex.InSight.Controls.Authorization
+{
+    /// <summary>
+    /// Asks for a sensor user and password. Log On raises OnLogOn and Log Off raises OnLogOff; the
+    /// handlers close the form by setting DialogResult. Cancel closes it without either.
+    /// </summary>
+    public class SensorLogOnForm : Form
+    {
+        private readonly TextBox userBox = new TextBox { Location = new Point(100, 15), Width = 180 };
+        private readonly TextBox passwordBox = new TextBox { Location = new Point(100, 45), Width = 180, UseSystemPasswordChar = true };
+        private readonly CheckBox rememberBox = new CheckBox { Text = "Remember password", Location = new Point(100, 75), Width = 180 };
+
+        public SensorLogOnForm()
+        {
+            Text = "Log On";
+            FormBorderStyle = FormBorderStyle.FixedDialog;
+            MaximizeBox = false;
+            MinimizeBox = false;
+            ShowInTaskbar = false;
+            StartPosition = FormStartPosition.CenterParent;
+            ClientSize = new Size(300, 145);
+            var logOn = new Button { Text = "Log On", Location = new Point(20, 108), Width = 80 };
+            var logOff = new Button { Text = "Log Off", Location = new Point(110, 108), Width = 80 };
+            var cancel = new Button { Text = "Cancel", Location = new Point(200, 108), Width = 80, DialogResult = DialogResult.Cancel };
+            logOn.Click += (s, e) => LogOn();
+            logOff.Click += (s, e) => LogOff();
+            Controls.AddRange(new Control[]
+            {
+                new Label { Text = "User:", Location = new Point(15, 18), Width = 80 }, userBox,
+                new Label { Text = "Password:", Location = new Point(15, 48), Width = 80 }, passwordBox,
+                rememberBox, logOn, logOff, cancel,
+            });
+            AcceptButton = logOn;
+            CancelButton = cancel;
+        }
+
+        public event Action OnLogOn;
+
+        public event Action OnLogOff;
+
+        public string UserName
+        {
+            get { return userBox.Text; }
+            set { userBox.Text = value; }
+        }
+
+        public string Password
+        {
+            get { return passwordBox.Text; }
+            set { passwordBox.Text = value; }
+        }
+
+        public bool RememberPassword
+        {
+            get { return rememberBox.Checked; }
+            set { rememberBox.Checked = value; }
+        }
+
+        /// <summary>What the Log On button does.</summary>
+        public void LogOn() => OnLogOn?.Invoke();
+
+        /// <summary>What the Log Off button does.</summary>
+        public void LogOff() => OnLogOff?.Invoke();
+    }
+}
