@@ -114,9 +114,11 @@ namespace IntegratedVision
             }
         }
 
-        internal static void Disconnect(EasyBuilderDisplay display)
+        internal static void Disconnect(EasyBuilderDisplay display) => Disconnect(display, EasyBuilderDocumentWindow.FindWindow(display));
+
+        /// <summary>The window is passed in when it is closing: the host has already taken it off its window list.</summary>
+        private static void Disconnect(EasyBuilderDisplay display, EasyBuilderDocumentWindow window)
         {
-            EasyBuilderDocumentWindow window = EasyBuilderDocumentWindow.FindWindow(display);
             ResultMappingService.Instance.RemoveSystem(display.EZSystem);
             display.Disconnect();
             window?.OnDisconnect();
@@ -225,7 +227,7 @@ namespace IntegratedVision
             window.Closed -= EasyBuilderDocumentWindow_Closed;
             if (window.Connected)
             {
-                Disconnect(window.EzbDisplay);
+                Disconnect(window.EzbDisplay, window);
             }
         }
     }

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using ABBInternal.GUISupport;
 using RobotStudio.API.Internal;
 using Xunit;
@@ -89,6 +90,18 @@ namespace IntegratedVision.Tests
                 timer.Dispose();
                 Assert.NotNull(shown);
             }
+        }
+
+        /// <summary>Edits a sensor of the station copy and reloads the wire from it; returns the sensor as it was.</summary>
+        internal static XElement EditSensor(string mac, Action<XElement> edit)
+        {
+            XDocument doc = XDocument.Load(StationFile, LoadOptions.PreserveWhitespace);
+            XElement sensor = doc.Root.Elements("sensor").Single(e => (string)e.Attribute("mac") == mac);
+            var before = new XElement(sensor);
+            edit(sensor);
+            doc.Save(StationFile);
+            Cognex.InSight.Net.SensorNetwork.Load(StationFile);
+            return before;
         }
 
         internal static T Find<T>(Control parent, string name) where T : Control => (T)parent.Controls.Find(name, true).Single();

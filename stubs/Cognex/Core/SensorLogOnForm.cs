@@ -11,8 +11,8 @@ namespace Cognex.InSight.Controls.Authorization
     /// </summary>
     public class SensorLogOnForm : Form
     {
-        private readonly TextBox userBox = new TextBox { Location = new Point(100, 15), Width = 180 };
-        private readonly TextBox passwordBox = new TextBox { Location = new Point(100, 45), Width = 180, UseSystemPasswordChar = true };
+        private readonly TextBox userBox = new TextBox { Name = "user", Location = new Point(100, 15), Width = 180 };
+        private readonly TextBox passwordBox = new TextBox { Name = "password", Location = new Point(100, 45), Width = 180, UseSystemPasswordChar = true };
         private readonly CheckBox rememberBox = new CheckBox { Text = "Remember password", Location = new Point(100, 75), Width = 180 };
 
         public SensorLogOnForm()
