@@ -19,9 +19,10 @@ namespace Cognex.InSight.Net
             View = View.Details, FullRowSelect = true, MultiSelect = false, HideSelection = false,
             Location = new Point(10, 10), Size = new Size(620, 180),
         };
-        private readonly TextBox hostNameBox = new TextBox { Location = new Point(110, 200), Width = 200 };
-        private readonly TextBox ipBox = new TextBox { Location = new Point(110, 230), Width = 200 };
-        private readonly TextBox maskBox = new TextBox { Location = new Point(110, 260), Width = 200 };
+        private readonly TextBox hostNameBox = new TextBox { Name = "hostName", Location = new Point(110, 200), Width = 200 };
+        private readonly TextBox ipBox = new TextBox { Name = "ip", Location = new Point(110, 230), Width = 200 };
+        private readonly TextBox maskBox = new TextBox { Name = "mask", Location = new Point(110, 260), Width = 200 };
+        private readonly TextBox macBox = new TextBox { Name = "mac", Location = new Point(430, 200), Width = 200 };
         private readonly CheckBox dhcpBox = new CheckBox { Text = "Use DHCP", Location = new Point(330, 230), Width = 150 };
         private readonly Button applyButton = new Button { Text = "Apply", Location = new Point(390, 300), Width = 75, Enabled = false };
         private readonly Label statusLabel = new Label { Location = new Point(10, 330), Size = new Size(620, 20) };
@@ -50,6 +51,7 @@ namespace Cognex.InSight.Net
                     SelectIndex(list.SelectedIndices[0]);
                 }
             };
+            macBox.TextChanged += (s, e) => SelectSensor(macBox.Text.Trim());
             dhcpBox.CheckedChanged += (s, e) => ipBox.Enabled = maskBox.Enabled = !dhcpBox.Checked;
             applyButton.Click += (s, e) => Apply();
             refreshButton.Click += (s, e) => RefreshSensors();
@@ -57,6 +59,7 @@ namespace Cognex.InSight.Net
             {
                 list, new Label { Text = "Host name:", Location = new Point(10, 203) }, hostNameBox,
                 new Label { Text = "IP address:", Location = new Point(10, 233) }, ipBox, dhcpBox,
+                new Label { Text = "MAC address:", Location = new Point(330, 203), Width = 95 }, macBox,
                 new Label { Text = "Subnet mask:", Location = new Point(10, 263) }, maskBox,
                 refreshButton, applyButton, closeButton, statusLabel,
             });
@@ -161,6 +164,7 @@ namespace Cognex.InSight.Net
             }
             CvsHostSensor s = SelectedSensor;
             applyButton.Enabled = s != null;
+            macBox.Text = s?.MacAddress ?? string.Empty;
             HostName = s?.HostName ?? string.Empty;
             IPAddress = s?.IPAddress ?? string.Empty;
             SubnetMask = s?.SubnetMask ?? string.Empty;
