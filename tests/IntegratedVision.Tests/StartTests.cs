@@ -1,6 +1,10 @@
+using System;
+using System.Collections.Generic;
 using System.Diagnostics;
-using System.Linq;
+using System.IO;
+using ABB.Robotics.RobotStudio;
 using ABB.Robotics.RobotStudio.Environment;
+using RobotStudio.API.Internal;
 using Xunit;
 
 namespace IntegratedVision.Tests
@@ -11,24 +15,53 @@ namespace IntegratedVision.Tests
         public void VisionOpensIntegratedVisionAndCloseShutsItDownAgain()
         {
             TestHost.StartVision();
-            Assert.False(CommandBarButton.FromID("IntegratedVision").QueryEnabled());
-            Assert.True(CommandBarButton.FromID("Close").QueryEnabled());
-            string windows = TestHost.Run("windows");
-            Assert.Contains("Context: Context - ", windows);
-            Assert.Contains("Results: Results", windows);
-            Assert.NotNull(UIEnvironment.RibbonTabs["ABB.Robotics.RobotStudio.IntegratedVision"]);
-            TestHost.Pump(() => Process.GetProcessesByName("In-Sight").Length == 1);
+            TestHost.Run("click Close");
+            var vision = CommandBarButton.FromID("IntegratedVision");
+            var close = CommandBarButton.FromID("Close");
 
-            Assert.Equal("done", TestHost.Run("click Close"));
+            string options = Path.Combine(ApiConfiguration.LocalAppDataDirectory, "Options.xml");
+            var emulatorLog = new List<string>();
+            Action<LogMessage> record = m => { if (m.Text.IndexOf("emulator", StringComparison.OrdinalIgnoreCase) >= 0) emulatorLog.Add(m.Text); };
+            Logger.MessageAdded += record;
+            try
+            {
+                // The second start must work as the first, and its Close must run once.
+                for (int start = 0; start < 2; start++)
+                {
+                    emulatorLog.Clear();
+                    TestHost.StartVision();
+                    Assert.False(vision.QueryEnabled());
+                    Assert.True(close.QueryEnabled());
+                    string windows = TestHost.Run("windows");
+                    Assert.Contains("Context: Context - ", windows);
+                    Assert.Contains("Results: Results", windows);
+                    Assert.NotNull(UIEnvironment.RibbonTabs["ABB.Robotics.RobotStudio.IntegratedVision"]);
 
-            Assert.True(CommandBarButton.FromID("IntegratedVision").QueryEnabled());
-            Assert.False(CommandBarButton.FromID("Close").QueryEnabled());
-            Assert.DoesNotContain("Context", TestHost.Run("windows"));
-            Assert.Null(UIEnvironment.RibbonTabs["ABB.Robotics.RobotStudio.IntegratedVision"]);
-            TestHost.Pump(() => Process.GetProcessesByName("In-Sight").Length == 0);
+                    // One emulator is found or started, logged, and kept over the next timer ticks.
+                    TestHost.Pump(EmulatorServices.IsEmulatorStarted);
+                    Process emulator = EmulatorServices.CameraEmulator;
+                    var watch = Stopwatch.StartNew();
+                    TestHost.Pump(() => watch.ElapsedMilliseconds > 2500);
+                    Assert.Same(emulator, EmulatorServices.CameraEmulator);
+                    Assert.Single(emulatorLog);
 
-            TestHost.StartVision();
-            Assert.Contains("Context: Context - ", TestHost.Run("windows"));
+                    File.Delete(options);
+                    emulatorLog.Clear();
+                    Assert.Equal("done", TestHost.Run("click Close"));
+
+                    Assert.True(vision.QueryEnabled());
+                    Assert.False(close.QueryEnabled());
+                    Assert.DoesNotContain("Context", TestHost.Run("windows"));
+                    Assert.Null(UIEnvironment.RibbonTabs["ABB.Robotics.RobotStudio.IntegratedVision"]);
+                    Assert.Single(emulatorLog);
+                    TestHost.Pump(() => emulator.HasExited);
+                    Assert.Contains("IntegratedVision.RecentLocationTools", File.ReadAllText(options));
+                }
+            }
+            finally
+            {
+                Logger.MessageAdded -= record;
+            }
         }
     }
 }
