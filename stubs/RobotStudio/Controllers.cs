@@ -345,7 +345,10 @@ namespace RobotStudio.Services.RobApi
             this.connection = connection;
         }
 
-        /// <summary>A vision-system device value: PROPERTY_&lt;device&gt;_MAC_ADDRESS, _CAMERA_MODEL, _COMMUNICATION_TIMEOUT, _FW_VERSION, _SERIAL_NUMBER.</summary>
+        /// <summary>
+        /// A vision-system device value: PROPERTY_&lt;device&gt;_MAC_ADDRESS (the camera's deviceMac, else mac), _CAMERA_MODEL,
+        /// _COMMUNICATION_TIMEOUT, _FW_VERSION, _SERIAL_NUMBER; a value the camera element lacks is no such data.
+        /// </summary>
         public Task<string> TryGetValue(string url)
         {
             connection.CheckConnected();
@@ -363,21 +366,24 @@ namespace RobotStudio.Services.RobApi
                     switch (rest.Substring(device.Length + 1).ToUpperInvariant())
                     {
                         case "MAC_ADDRESS":
-                            return Task.FromResult(RobControllerConnection.Attr(camera, "mac"));
+                            return Value((string)camera.Attribute("deviceMac") ?? (string)camera.Attribute("mac"), url);
                         case "CAMERA_MODEL":
-                            return Task.FromResult(RobControllerConnection.Attr(camera, "model"));
+                            return Value((string)camera.Attribute("model"), url);
                         case "COMMUNICATION_TIMEOUT":
-                            return Task.FromResult(RobControllerConnection.Attr(camera, "timeout"));
+                            return Value((string)camera.Attribute("timeout"), url);
                         case "SERIAL_NUMBER":
-                            return Task.FromResult(RobControllerConnection.Attr(camera, "serial"));
+                            return Value((string)camera.Attribute("serial"), url);
                         case "FW_VERSION":
-                            return Task.FromResult(connection.SensorFirmware(RobControllerConnection.Attr(camera, "mac")) ?? RobControllerConnection.Attr(camera, "firmware"));
+                            return Value(connection.SensorFirmware(RobControllerConnection.Attr(camera, "mac")) ?? (string)camera.Attribute("firmware"), url);
                     }
                 }
             }
 
-            throw new RobApiException(RobHResult.SYS_CTRL_E_INVALIDARG, "No such data: " + url);
+            return Value(null, url);
         }
+
+        private static Task<string> Value(string value, string url) =>
+            value != null ? Task.FromResult(value) : throw new RobApiException(RobHResult.SYS_CTRL_E_INVALIDARG, "No such data: " + url);
     }
 
     /// <summary>The connection to one controller of the station file; every call throws RobApiException while it is not connected.</summary>
