@@ -114,10 +114,13 @@ namespace ABB.Robotics.RobotStudio.Environment
         /// <summary>The host's command of that id, or null.</summary>
         public static CommandBarButton FromID(string id) => UIEnvironment.CommandBarControls[id] as CommandBarButton;
 
-        /// <summary>Asks the handlers (UpdateCommandUI, starting from DefaultEnabled) whether the command is enabled now.</summary>
+        /// <summary>
+        /// Asks the handlers (UpdateCommandUI, starting from DefaultEnabled) whether the command is enabled now;
+        /// a command that nothing executes (no ExecuteCommand handler) starts disabled.
+        /// </summary>
         public bool QueryEnabled()
         {
-            var e = new UpdateCommandUIEventArgs(Id, DefaultEnabled);
+            var e = new UpdateCommandUIEventArgs(Id, DefaultEnabled && ExecuteCommand != null);
             UpdateCommandUI?.Invoke(this, e);
             return e.Enabled;
         }
