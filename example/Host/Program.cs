@@ -16,7 +16,7 @@ namespace Host
 {
     public static class Program
     {
-        private const string Help = "commands: select PATH | click ID | menu | gallery ID [N] | options ID | windows | dialog | press TEXT | type NAME TEXT | wait SECONDS | quit";
+        private const string Help = "commands: select PATH | click ID | menu | gallery ID [N] | options ID | windows | dialog | press TEXT | type NAME|focused TEXT | wait SECONDS | quit";
         private static readonly object printLock = new object();
         private static TreeView browser;
 
@@ -113,7 +113,7 @@ namespace Host
                         else ((Button)pressed).PerformClick();
                         return "pressed";
                     case "type":
-                        var field = Find(c => c.Name == arg);
+                        var field = Find(c => c.Name == arg || arg == "focused" && c.Focused);
                         if (field is ComboBox combo && combo.DropDownStyle == ComboBoxStyle.DropDownList)
                             combo.SelectedIndex = combo.Items.Cast<object>().Select(combo.GetItemText).ToList().IndexOf(arg2);
                         else if (field != null) field.Text = arg2 ?? string.Empty;
