@@ -100,7 +100,10 @@ namespace Cognex.InSight.EZBuilderView
 
         public string SnippetPath { get; set; }
 
-        /// <summary>Logs on to the sensor and loads its job (program mode). Throws the library's exceptions.</summary>
+        /// <summary>
+        /// Logs on to the sensor and loads its job (program mode). Throws the library's exceptions.
+        /// The system has an InSight only while connected (the display keeps its own).
+        /// </summary>
         public void Connect(CvsHostSensor host, string user, string password)
         {
             if (EZSystem.InSight == null)
@@ -109,13 +112,22 @@ namespace Cognex.InSight.EZBuilderView
                 EZSystem.InSight = inSight;
                 Display.InSight = inSight;
             }
-            EZSystem.InSight.Connect(host, user, password);
+            try
+            {
+                EZSystem.InSight.Connect(host, user, password);
+            }
+            catch (CvsException)
+            {
+                EZSystem.InSight = null;
+                throw;
+            }
         }
 
         public void Disconnect()
         {
             Display.SetLive(false);
             EZSystem.InSight?.Disconnect();
+            EZSystem.InSight = null;
         }
 
         private void Display_ImageAcquired(object sender, EventArgs e)
