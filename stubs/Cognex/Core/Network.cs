@@ -325,7 +325,7 @@ namespace Cognex.InSight.Net
             {
                 CvsHostSensor[] hosts = SensorNetwork.AllSensors.Where(s => SensorNetwork.IsOnPcNetwork(s.IPAddress)).ToArray();
                 string newSignature = string.Join("\n", hosts.Select(h => string.Join("|", h.MacAddress, h.IPAddress,
-                    h.SubnetMask, h.HostName, h.Dhcp, h.FirmwareVersion, h.InFailSafeMode)));
+                    h.SubnetMask, h.HostName, h.Dhcp, h.HostType, h.FirmwareVersion, h.InFailSafeMode)));
                 if (newSignature != signature)
                 {
                     signature = newSignature;
