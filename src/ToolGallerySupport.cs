@@ -167,7 +167,7 @@ namespace IntegratedVision
         btn.Image = ezMgr.GetBitmap(false);
         btn.HelpText = ezMgr.Description;
         btn.Tag = ezMgr;
-        btn.DefaultEnabled = true;
+        btn.DefaultEnabled = window.ConnectionState == CvsInSightState.Offline;
         btn.ExecuteCommand += btn_ExecuteCommand;
         var groupName = (ezMgr.Groups.Length == 0) ? string.Empty : ezMgr.Groups[0];
         // First throws when no header carries this caption, for example when the group name is
