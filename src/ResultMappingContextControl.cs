@@ -690,8 +690,8 @@ namespace IntegratedVision
                 var groupCell = row.Cells[colResultGroup.Index];
                 // Errors set earlier, such as multiplicity conflicts or invalid text, already make
                 // the mapping invalid before the group check below.
-                if (groupCell.ErrorText != string.Empty
-                    || row.Cells[colResult.Index].ErrorText != string.Empty)
+                if (!string.IsNullOrEmpty(groupCell.ErrorText)
+                    || !string.IsNullOrEmpty(row.Cells[colResult.Index].ErrorText))
                 {
                     isValid = false;
                 }
@@ -838,6 +838,11 @@ namespace IntegratedVision
             // new cell replaces the old one and the value column is refreshed through the same
             // handler the grid raises.
             row.Cells[colResult.Index] = cell;
+            if (row.Cells.Count > grdMapping.ColumnCount)
+            {
+                // Mono's cell collection inserts the new cell instead: the old one is dropped here.
+                ((System.Collections.IList)row.Cells).RemoveAt(colResult.Index + 1);
+            }
             grdMapping_CellValueChanged(grdMapping,
                 new DataGridViewCellEventArgs(colResult.Index, row.Index));
         }
@@ -1036,7 +1041,8 @@ namespace IntegratedVision
                 if (row.Cells[colResult.Index] is DataGridViewComboBoxCell cell2)
                 {
                     var result = cell2.EditedFormattedValue.ToString();
-                    var item = cell2.Items.Cast<ResultItem>().SingleOrDefault(x => x.DisplayName == result);
+                    // Mono formats the cell with the tag name, not the display name.
+                    var item = cell2.Items.Cast<ResultItem>().SingleOrDefault(x => x.DisplayName == result || x.TagName == result);
                     if (item != null)
                     {
                         int multiplicity = item.Multiplicity;
