@@ -89,7 +89,7 @@ namespace Host
                         return button == null ? "no command " + arg : Result(button.Click());
                     case "menu":
                         var menu = ContextMenu();
-                        return menu == null ? "nothing selected" : "default: " + Describe(menu.DefaultButton) + Items(menu.Controls, "\n  ");
+                        return menu == null ? "nothing selected" : "default: " + Describe(menu.DefaultButton) + Items(menu.Controls.Shown(), "\n  ");
                     case "gallery":
                         var gallery = CommandBarGalleryPopup.FromID(arg);
                         string reason = gallery?.Open();
@@ -138,7 +138,7 @@ namespace Host
             ? UIEnvironment.GetContextMenu(ControllerObjectSelectionTypes.FromControllerObjectType(r.ObjectType)) : null;
 
         private static string Items(IEnumerable<CommandBarControl> controls, string indent) => string.Concat(controls.Select(c => indent + Describe(c)
-            + (c is CommandBarPopup p && !(c is CommandBarGalleryPopup) ? Items(p.Controls, indent + "  ") : string.Empty)));
+            + (c is CommandBarPopup p && !(c is CommandBarGalleryPopup) ? Items(p.Controls.Shown(), indent + "  ") : string.Empty)));
 
         private static string Describe(CommandBarControl c) => c == null ? "(none)" : c is CommandBarSeparator ? "----"
             : c is CommandBarHeader ? "== " + c.Caption : (c.Id == null ? c.Caption : $"{c.Id}: {c.Caption}") + (c is CommandBarButton b && !b.QueryEnabled() ? " (disabled)" : string.Empty);

@@ -200,7 +200,7 @@ namespace ABB.Robotics.RobotStudio.Environment
 
         private static void AddMenuItems(ToolStripItemCollection items, CommandBarControlCollection controls)
         {
-            foreach (CommandBarControl c in controls)
+            foreach (CommandBarControl c in controls.Shown())
             {
                 if (c is CommandBarButton b)
                 {
@@ -277,6 +277,26 @@ namespace ABB.Robotics.RobotStudio.Environment
         public int Count => items.Count;
 
         public CommandBarControl this[int index] => items[index];
+
+        /// <summary>The controls as a menu shows them: no separator first, last or right after another one.</summary>
+        public IEnumerable<CommandBarControl> Shown()
+        {
+            var shown = new List<CommandBarControl>();
+            foreach (CommandBarControl c in items)
+            {
+                if (!(c is CommandBarSeparator) || (shown.Count > 0 && !(shown[shown.Count - 1] is CommandBarSeparator)))
+                {
+                    shown.Add(c);
+                }
+            }
+
+            if (shown.Count > 0 && shown[shown.Count - 1] is CommandBarSeparator)
+            {
+                shown.RemoveAt(shown.Count - 1);
+            }
+
+            return shown;
+        }
 
         /// <summary>The control with that id, or null.</summary>
         public CommandBarControl this[string id] => id == null ? null : items.FirstOrDefault(c => c.Id == id);
