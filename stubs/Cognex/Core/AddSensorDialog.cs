@@ -9,8 +9,7 @@ namespace Cognex.InSight.Net
 {
     /// <summary>
     /// Lists every sensor that answers on the wire, also those outside the PC's network, and sets
-    /// one sensor's host name and its IP address and mask, or DHCP. The public members do what the
-    /// controls do, so the dialog can be driven without clicking.
+    /// one sensor's host name and its IP address and mask, or DHCP.
     /// </summary>
     public class AddSensorDialog : Form
     {
@@ -67,40 +66,10 @@ namespace Cognex.InSight.Net
             RefreshSensors();
         }
 
-        /// <summary>The sensors listed, as they answered at the last refresh.</summary>
-        public IReadOnlyList<CvsHostSensor> Sensors => sensors;
-
-        public CvsHostSensor SelectedSensor => selectedIndex >= 0 ? sensors[selectedIndex] : null;
-
-        public string HostName
-        {
-            get { return hostNameBox.Text; }
-            set { hostNameBox.Text = value; }
-        }
-
-        public string IPAddress
-        {
-            get { return ipBox.Text; }
-            set { ipBox.Text = value; }
-        }
-
-        public string SubnetMask
-        {
-            get { return maskBox.Text; }
-            set { maskBox.Text = value; }
-        }
-
-        public bool Dhcp
-        {
-            get { return dhcpBox.Checked; }
-            set { dhcpBox.Checked = value; }
-        }
-
-        /// <summary>The last result or error message shown at the bottom of the dialog.</summary>
-        public string StatusText => statusLabel.Text;
+        private CvsHostSensor SelectedSensor => selectedIndex >= 0 ? sensors[selectedIndex] : null;
 
         /// <summary>Lists the sensors that answer now; keeps the selection when that sensor still answers.</summary>
-        public void RefreshSensors()
+        private void RefreshSensors()
         {
             string selected = SelectedSensor?.MacAddress;
             sensors = SensorNetwork.AllSensors.OrderBy(s => s.MacAddress, StringComparer.OrdinalIgnoreCase).ToList();
@@ -119,7 +88,7 @@ namespace Cognex.InSight.Net
         }
 
         /// <summary>Selects the sensor with this MAC address; false when none answers with it.</summary>
-        public bool SelectSensor(string macAddress)
+        private bool SelectSensor(string macAddress)
         {
             int index = sensors.FindIndex(s => SensorNetwork.SameMac(s.MacAddress, macAddress));
             if (index < 0)
@@ -130,29 +99,28 @@ namespace Cognex.InSight.Net
             return true;
         }
 
-        /// <summary>Applies the host name and address (or DHCP) to the selected sensor; false with the reason in StatusText.</summary>
-        public bool Apply()
+        /// <summary>Applies the host name and address (or DHCP) to the selected sensor; else shows the reason.</summary>
+        private void Apply()
         {
             CvsHostSensor sensor = SelectedSensor;
             if (sensor == null)
             {
                 statusLabel.Text = "Select a sensor first.";
-                return false;
+                return;
             }
             try
             {
-                SensorNetwork.ApplySettings(sensor.MacAddress, HostName.Trim(), IPAddress.Trim(), SubnetMask.Trim(), Dhcp);
+                SensorNetwork.ApplySettings(sensor.MacAddress, hostNameBox.Text.Trim(), ipBox.Text.Trim(), maskBox.Text.Trim(), dhcpBox.Checked);
             }
             catch (ArgumentException ex)
             {
                 statusLabel.Text = ex.Message;
-                return false;
+                return;
             }
             RefreshSensors();
             CvsHostSensor updated = SelectedSensor;
             statusLabel.Text = updated == null ? "Settings applied." : "Settings applied: " + updated.HostName + " at " + updated.IPAddress
                 + (SensorNetwork.IsOnPcNetwork(updated.IPAddress) ? " (on the PC network)." : " (not on the PC network).");
-            return true;
         }
 
         private void SelectIndex(int index)
@@ -165,10 +133,10 @@ namespace Cognex.InSight.Net
             CvsHostSensor s = SelectedSensor;
             applyButton.Enabled = s != null;
             macBox.Text = s?.MacAddress ?? string.Empty;
-            HostName = s?.HostName ?? string.Empty;
-            IPAddress = s?.IPAddress ?? string.Empty;
-            SubnetMask = s?.SubnetMask ?? string.Empty;
-            Dhcp = s?.Dhcp ?? false;
+            hostNameBox.Text = s?.HostName ?? string.Empty;
+            ipBox.Text = s?.IPAddress ?? string.Empty;
+            maskBox.Text = s?.SubnetMask ?? string.Empty;
+            dhcpBox.Checked = s?.Dhcp ?? false;
         }
     }
 }

@@ -27,8 +27,8 @@ namespace Cognex.InSight.Controls.Authorization
             var logOn = new Button { Text = "Log On", Location = new Point(20, 108), Width = 80 };
             var logOff = new Button { Text = "Log Off", Location = new Point(110, 108), Width = 80 };
             var cancel = new Button { Text = "Cancel", Location = new Point(200, 108), Width = 80, DialogResult = DialogResult.Cancel };
-            logOn.Click += (s, e) => LogOn();
-            logOff.Click += (s, e) => LogOff();
+            logOn.Click += (s, e) => OnLogOn?.Invoke();
+            logOff.Click += (s, e) => OnLogOff?.Invoke();
             Controls.AddRange(new Control[]
             {
                 new Label { Text = "User:", Location = new Point(15, 18), Width = 80 }, userBox,
@@ -43,28 +43,10 @@ namespace Cognex.InSight.Controls.Authorization
 
         public event Action OnLogOff;
 
-        public string UserName
-        {
-            get { return userBox.Text; }
-            set { userBox.Text = value; }
-        }
+        public string UserName => userBox.Text;
 
-        public string Password
-        {
-            get { return passwordBox.Text; }
-            set { passwordBox.Text = value; }
-        }
+        public string Password => passwordBox.Text;
 
-        public bool RememberPassword
-        {
-            get { return rememberBox.Checked; }
-            set { rememberBox.Checked = value; }
-        }
-
-        /// <summary>What the Log On button does.</summary>
-        public void LogOn() => OnLogOn?.Invoke();
-
-        /// <summary>What the Log Off button does.</summary>
-        public void LogOff() => OnLogOff?.Invoke();
+        public bool RememberPassword => rememberBox.Checked;
     }
 }
