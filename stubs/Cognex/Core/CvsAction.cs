@@ -187,28 +187,18 @@ namespace Cognex.InSight
     /// </summary>
     public static class CvsFeatureLicense
     {
-        private static byte[] challenge;
-
-        /// <summary>Always false: no unlock code is ever accepted.</summary>
-        public static bool IsImageSendingUnlocked { get; private set; }
-
-        /// <summary>A fresh random challenge; an unlock code answers the latest one only.</summary>
+        /// <summary>A fresh random challenge for an unlock code.</summary>
         public static byte[] IssueUnlockChallenge()
         {
-            challenge = new byte[16];
+            var challenge = new byte[16];
             using (var rng = new RNGCryptoServiceProvider())
             {
                 rng.GetBytes(challenge);
             }
-            return (byte[])challenge.Clone();
+            return challenge;
         }
 
-        /// <summary>Refuses every code (and any code without an issued challenge).</summary>
-        public static bool Unlock(byte[] code)
-        {
-            challenge = null;
-            IsImageSendingUnlocked = false;
-            return false;
-        }
+        /// <summary>Refuses every code.</summary>
+        public static bool Unlock(byte[] code) => false;
     }
 }

@@ -5,14 +5,14 @@ namespace Cognex.InSight
 {
     public class CvsException : Exception
     {
-        public CvsException(string message) : base(message)
+        public CvsException(string message = null) : base(message)
         {
         }
     }
 
     public class CvsExpressionException : CvsException
     {
-        public CvsExpressionException(string message = "The expression is not valid.") : base(message)
+        public CvsExpressionException(string message) : base(message)
         {
         }
     }
@@ -26,16 +26,13 @@ namespace Cognex.InSight
 
     public class CvsFileOperationFailedException : CvsException
     {
-        public CvsFileOperationFailedException(string message = "The file operation failed.") : base(message)
+        public CvsFileOperationFailedException(string message) : base(message)
         {
         }
     }
 
     public class CvsInSightLockedException : CvsException
     {
-        public CvsInSightLockedException(string message = "The sensor is locked.") : base(message)
-        {
-        }
     }
 
     public class CvsInvalidLogonException : CvsException
@@ -47,9 +44,6 @@ namespace Cognex.InSight
 
     public class CvsLiveAcquisitionException : CvsException
     {
-        public CvsLiveAcquisitionException(string message = "Not possible during live acquisition.") : base(message)
-        {
-        }
     }
 
     public class CvsNetworkException : CvsException
@@ -68,9 +62,6 @@ namespace Cognex.InSight
 
     public class CvsNotEnoughCellsException : CvsException
     {
-        public CvsNotEnoughCellsException(string message = "The job has not enough cells.") : base(message)
-        {
-        }
     }
 
     public class CvsNotOfflineException : CvsException
@@ -82,9 +73,6 @@ namespace Cognex.InSight
 
     public class CvsSensorAlreadyConnectedException : CvsException
     {
-        public CvsSensorAlreadyConnectedException(string message = "The sensor is already connected.") : base(message)
-        {
-        }
     }
 }
 
@@ -92,15 +80,9 @@ namespace Cognex.InSight.NativeMode
 {
     public class CvsNativeModeResponseException : CvsException
     {
-        public CvsNativeModeResponseException(string message = "The sensor gave an unexpected answer.") : base(message)
-        {
-        }
     }
 
     public class CvsNativeModeTimeoutException : CvsException
     {
-        public CvsNativeModeTimeoutException(string message = "The sensor did not answer in time.") : base(message)
-        {
-        }
     }
 }
