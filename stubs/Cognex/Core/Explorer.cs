@@ -177,26 +177,16 @@ namespace Cognex.Explorer.InSight
 
     public class CvsInSightPlugin
     {
-        public ICvsExplorer Explorer { get; private set; }
-
-        /// <summary>Starts the plug-in in the explorer; its enumerator lists the sensors the monitor finds.</summary>
+        /// <summary>Starts the plug-in in the explorer and gives its device enumerator.</summary>
         public CvsInSightEnumerator InitializePlugin(ICvsExplorer explorer, CvsNetworkMonitor monitor)
         {
-            Explorer = explorer;
-            return new CvsInSightEnumerator(monitor) { ExplorerContext = explorer };
+            return new CvsInSightEnumerator { ExplorerContext = explorer };
         }
     }
 
     public class CvsInSightEnumerator : ICvsDeviceEnumerator
     {
-        internal CvsInSightEnumerator(CvsNetworkMonitor monitor)
-        {
-            NetworkMonitor = monitor;
-        }
-
         public ICvsExplorer ExplorerContext { get; set; }
-
-        public CvsNetworkMonitor NetworkMonitor { get; }
     }
 }
 

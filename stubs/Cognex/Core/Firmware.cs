@@ -238,18 +238,9 @@ namespace Cognex.InSight.FirmwareUpdate
 
     public class Factory
     {
-        public CognexLanguage Language { get; private set; }
-
-        public string BackupPath { get; private set; }
-
-        public string SecondaryBackupPath { get; private set; }
-
-        /// <summary>Language of the status texts, the UI dispatcher (unused: progress goes through IProgress), backup folders.</summary>
+        /// <summary>The stand-in needs none of these: its status texts are English, progress goes through IProgress, nothing is backed up.</summary>
         public void SetOptions(CognexLanguage language, object dispatcher, string backupPath, string secondaryBackupPath, object options)
         {
-            Language = language;
-            BackupPath = backupPath;
-            SecondaryBackupPath = secondaryBackupPath;
         }
 
         public IFirmwareUpdateService CreateFirmwareUpdateService(CnxNetworkDeviceType deviceType)

@@ -277,45 +277,35 @@ namespace Cognex.InSight.Net
 
     /// <summary>
     /// Reports the sensors that answer on the wire and whose address lies on the PC's network.
-    /// Scans about once a second; HostsChanged is raised on the thread that called Start.
+    /// Scans about once a second.
     /// </summary>
     public class CvsNetworkMonitor
     {
         private readonly TaskCompletionSource<bool> firstDiscovery =
             new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
         private System.Threading.Timer scanTimer;
-        private SynchronizationContext context;
-        private string signature;
         private int scanning;
-        private bool stopped;
 
         public CvsHostSensor[] Hosts { get; private set; } = new CvsHostSensor[0];
-
-        public event EventHandler HostsChanged;
 
         /// <summary>Completes once the first scan after Start is done.</summary>
         public Task FirstDiscovery => firstDiscovery.Task;
 
         public void Start()
         {
-            if (scanTimer != null)
+            if (scanTimer == null)
             {
-                return;
+                scanTimer = new System.Threading.Timer(_ => Scan(), null, 0, 1000);
             }
-            context = SynchronizationContext.Current;
-            stopped = false;
-            scanTimer = new System.Threading.Timer(_ => Scan(), null, 0, 1000);
         }
 
         public void Stop()
         {
-            stopped = true;
             scanTimer?.Dispose();
             scanTimer = null;
         }
 
-        /// <summary>One scan of the wire; raises HostsChanged when the reported sensors changed.</summary>
-        public void Scan()
+        private void Scan()
         {
             if (Interlocked.Exchange(ref scanning, 1) == 1)
             {
@@ -323,35 +313,12 @@ namespace Cognex.InSight.Net
             }
             try
             {
-                CvsHostSensor[] hosts = SensorNetwork.AllSensors.Where(s => SensorNetwork.IsOnPcNetwork(s.IPAddress)).ToArray();
-                string newSignature = string.Join("\n", hosts.Select(h => string.Join("|", h.MacAddress, h.IPAddress,
-                    h.SubnetMask, h.HostName, h.Dhcp, h.HostType, h.FirmwareVersion, h.InFailSafeMode)));
-                if (newSignature != signature)
-                {
-                    signature = newSignature;
-                    Hosts = hosts;
-                    if (context != null)
-                    {
-                        context.Post(_ => RaiseHostsChanged(), null);
-                    }
-                    else
-                    {
-                        RaiseHostsChanged();
-                    }
-                }
+                Hosts = SensorNetwork.AllSensors.Where(s => SensorNetwork.IsOnPcNetwork(s.IPAddress)).ToArray();
                 firstDiscovery.TrySetResult(true);
             }
             finally
             {
                 Interlocked.Exchange(ref scanning, 0);
-            }
-        }
-
-        private void RaiseHostsChanged()
-        {
-            if (!stopped)
-            {
-                HostsChanged?.Invoke(this, EventArgs.Empty);
             }
         }
     }

@@ -1,6 +1,5 @@
 // Stand-in for the vision library: a connected sensor, its settings and users, and the host-name rules.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Cognex.InSight.Net;
@@ -9,7 +8,6 @@ namespace Cognex.InSight.Sensor
 {
     public enum CvsHostType
     {
-        Unknown = 0,
         InSight = 1,
         Emulator = 3,
     }
@@ -56,8 +54,6 @@ namespace Cognex.InSight.Sensor
     {
         public CvsNetworkSettings NetworkSettings { get; set; } = new CvsNetworkSettings();
 
-        public IEnumerable UserList => NetworkSettings.UserList;
-
         public CvsImageSettings ImageSettings { get; set; } = new CvsImageSettings();
 
         public DateTime Clock { get; set; }
@@ -85,8 +81,6 @@ namespace Cognex.InSight.Sensor
         public CvsHostType SystemType => Record.HostType;
 
         public string Model => Record.Model;
-
-        public string FirmwareVersion => Record.FirmwareVersion;
 
         private CvsHostSensor Record => SensorNetwork.Find(MacAddress) ?? throw new CvsNetworkException();
 
@@ -155,23 +149,13 @@ namespace Cognex.InSight.Sensor
     public class CvsHost
     {
         /// <summary>
-        /// Host-name rules (RFC 952/1123): labels of 1 to 63 letters, digits and hyphens, not
-        /// starting or ending with a hyphen, 253 characters at most. A sensor's own name is a
-        /// single label; allowDomainName also accepts a dotted, fully qualified name.
+        /// Host-name rules (RFC 952/1123) for a sensor's own name: one label of 1 to 63 letters, digits
+        /// and hyphens, not starting or ending with a hyphen. Every caller passes allowDomainName false.
         /// </summary>
         public static bool IsValidHostName(string name, bool allowDomainName)
         {
-            if (string.IsNullOrEmpty(name) || name.Length > 253)
-            {
-                return false;
-            }
-            string[] labels = name.Split('.');
-            if (labels.Length > 1 && !allowDomainName)
-            {
-                return false;
-            }
-            return labels.All(l => l.Length >= 1 && l.Length <= 63 && l[0] != '-' && l[l.Length - 1] != '-'
-                && l.All(c => (c >= 'a' && c <= 'z') || (c >= 'A' && c <= 'Z') || (c >= '0' && c <= '9') || c == '-'));
+            return !string.IsNullOrEmpty(name) && name.Length <= 63 && name[0] != '-' && name[name.Length - 1] != '-'
+                && name.All(c => (c >= 'a' && c <= 'z') || (c >= 'A' && c <= 'Z') || (c >= '0' && c <= '9') || c == '-');
         }
     }
 }
