@@ -11,13 +11,10 @@ namespace Cognex.InSight.EZBuilderView.ContextPane
 {
     public class EasyBuilderStateChangeEventArgs : EventArgs
     {
-        public EasyBuilderStateChangeEventArgs(EasyBuilderState oldState, EasyBuilderState newState)
+        public EasyBuilderStateChangeEventArgs(EasyBuilderState newState)
         {
-            OldState = oldState;
             NewState = newState;
         }
-
-        public EasyBuilderState OldState { get; }
 
         public EasyBuilderState NewState { get; }
     }
@@ -62,8 +59,6 @@ namespace Cognex.InSight.EZBuilderView.ContextPane
         EasyBuilderState State { get; set; }
 
         IEasyBuilderStateControl CurrentStateControl { get; }
-
-        EasyBuilderTool SelectedTool { get; }
 
         CvsActionToggle ShowImmediateFeedback { get; }
 
@@ -161,7 +156,7 @@ namespace Cognex.InSight.EZBuilderView.ContextPane
                 {
                     return;
                 }
-                var args = new EasyBuilderStateChangeEventArgs(state, value);
+                var args = new EasyBuilderStateChangeEventArgs(value);
                 StateChanging?.Invoke(this, args);
                 if (value == EasyBuilderState.ToolEdit)
                 {

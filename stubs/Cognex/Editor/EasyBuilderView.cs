@@ -42,15 +42,12 @@ namespace Cognex.InSight.EZBuilderView
     /// <summary>Settings of the host program the editor runs in.</summary>
     public static class AbbRobotStudioMode
     {
-        public static bool Active { get; private set; }
-
         /// <summary>The folder of the help topics.</summary>
         public static string HelpFolder { get; private set; }
 
         public static void InitializeAbbMode(string addInFolder, string helpRelPath)
         {
             HelpFolder = Path.Combine(addInFolder, helpRelPath.Replace('\\', Path.DirectorySeparatorChar));
-            Active = true;
         }
     }
 
@@ -84,8 +81,6 @@ namespace Cognex.InSight.EZBuilderView
         public CvsInSightDisplay Display { get; }
 
         public CvsActionToggle ViewFilmstrip { get; }
-
-        public FilmstripControl Filmstrip => filmstrip;
 
         /// <summary>The step control through which a tool double-clicked in the display is edited.</summary>
         public IAddEditToolControl AddEditToolControl { get; set; }
@@ -185,9 +180,6 @@ namespace Cognex.InSight.EZBuilderView
                 HelpPalette.UpdateHelpTopic();
             }
         }
-
-        /// <summary>The tool copied or cut last; null before the first copy.</summary>
-        public CvsJobTool Clipboard => clipboard;
 
         public bool CopyEnabled => Editable && pane.SelectedTool != null && EZDisplay.EZSystem.Job.Tools.Contains(pane.SelectedTool.JobTool);
 
@@ -369,14 +361,12 @@ namespace Cognex.InSight.EZBuilderView
             }
         }
 
-        public void AddTool(IEasyBuilderToolMgr manager) => BeginToolAdd?.Invoke(this, new BeginToolAddArgs(manager));
-
         protected override void OnNodeMouseDoubleClick(TreeNodeMouseClickEventArgs e)
         {
             base.OnNodeMouseDoubleClick(e);
             if (e.Node.Tag is IEasyBuilderToolMgr manager && manager.Enabled)
             {
-                AddTool(manager);
+                BeginToolAdd?.Invoke(this, new BeginToolAddArgs(manager));
             }
         }
     }

@@ -23,8 +23,6 @@ namespace Cognex.InSight.Controls
             SetStyle(ControlStyles.OptimizedDoubleBuffer | ControlStyles.ResizeRedraw, true);
         }
 
-        public int Count => images.Count;
-
         public void Add(Image image)
         {
             images.Insert(0, image);
@@ -52,8 +50,6 @@ namespace Cognex.InSight.Controls.Display.Internal
 {
     public enum EasyBuilderMode
     {
-        Setup,
-        Run,
     }
 
     public delegate void EasyBuilderModeChange(object sender, EasyBuilderMode mode);
@@ -62,12 +58,10 @@ namespace Cognex.InSight.Controls.Display.Internal
 namespace Cognex.InSight.Controls.Display
 {
     /// <summary>
-    /// The editor's modal dialogs go through here, so that a caller (a test) can answer them.
+    /// The editor's modal dialogs go through here; a caller (a test) can answer the file dialogs.
     /// </summary>
     public static class EditorDialogs
     {
-        public static Func<Form, DialogResult> ShowForm { get; set; } = form => form.ShowDialog();
-
         public static Func<CommonDialog, DialogResult> ShowFileDialog { get; set; } = dialog => dialog.ShowDialog();
 
         /// <summary>A plain OK/Cancel dialog around an editor control; true on OK.</summary>
@@ -86,7 +80,7 @@ namespace Cognex.InSight.Controls.Display
                 form.Controls.Add(buttons);
                 form.AcceptButton = ok;
                 form.CancelButton = cancel;
-                return ShowForm(form) == DialogResult.OK;
+                return form.ShowDialog() == DialogResult.OK;
             }
         }
 

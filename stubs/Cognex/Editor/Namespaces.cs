@@ -4,8 +4,6 @@ namespace Cognex.InSight.Controls.Display.Origin
     /// <summary>Where the display puts the image's origin.</summary>
     public enum CvsDisplayOrigin
     {
-        TopLeft,
-        Center,
     }
 }
 
@@ -14,7 +12,6 @@ namespace Cognex.InSight.Extensibility
     /// <summary>An add-in to the editor.</summary>
     public interface ICvsEditorExtension
     {
-        string Name { get; }
     }
 }
 
@@ -23,8 +20,6 @@ namespace Cognex.InSight.Explorer.InSight
     /// <summary>The views the explorer can open on a sensor.</summary>
     public enum CvsSensorViewKind
     {
-        EasyBuilder,
-        Spreadsheet,
     }
 }
 
@@ -33,7 +28,6 @@ namespace Cognex.InSight.Web.WebDisplay.WebDisplayHelper
     /// <summary>The stand-in has no web display.</summary>
     public static class WebDisplayInfo
     {
-        public static bool Available => false;
     }
 }
 
@@ -42,7 +36,5 @@ namespace Cognex.Cnx.Common
     /// <summary>The outcome of a device operation.</summary>
     public enum CnxResult
     {
-        Ok,
-        Failed,
     }
 }

@@ -242,15 +242,12 @@ namespace Cognex.InSight.EZBuilderView.Controls
             };
         }
 
-        /// <summary>The calibrations offered: those the system's calibration filter shows.</summary>
-        public IEnumerable<string> AvailableCalibrations =>
-            Calibrations.Where(c => EZSystem?.CalibrationFilter == null || EZSystem.CalibrationFilter.IsVisible(c));
-
+        /// <summary>Lists the tools, and the calibrations that the system's calibration filter shows.</summary>
         protected override void Fill()
         {
             base.Fill();
             calibration.Items.Clear();
-            calibration.Items.AddRange(AvailableCalibrations.Cast<object>().ToArray());
+            calibration.Items.AddRange(Calibrations.Where(c => EZSystem?.CalibrationFilter == null || EZSystem.CalibrationFilter.IsVisible(c)).ToArray());
             calibration.SelectedItem = EZSystem?.Calibration;
         }
     }
