@@ -109,7 +109,6 @@ namespace Host
                         var pressed = Find(c => c is ButtonBase && c.Text.Replace("&", string.Empty).StartsWith(line.Trim().Substring(5).Trim(), StringComparison.Ordinal));
                         if (pressed == null || !pressed.Enabled) return pressed == null ? "no such button" : "disabled";
                         if (pressed is CheckBox box) box.Checked = !box.Checked;
-                        else if (pressed is RadioButton radio) radio.Checked = true;
                         else ((Button)pressed).PerformClick();
                         return "pressed";
                     case "type":
@@ -168,8 +167,8 @@ namespace Host
 
         private static string DescribeControls(Control parent, string indent) => string.Concat(parent.Controls.Cast<Control>().Where(c => c.Visible).OrderBy(c => c.TabIndex).Select(c =>
         {
-            string text = c is ButtonBase && !(c is CheckBox || c is RadioButton) ? $"[{c.Text}]" : c is CheckBox b ? $"({(b.Checked ? "x" : " ")}) {c.Text}"
-                : c is RadioButton r ? $"({(r.Checked ? "o" : " ")}) {c.Text}" : c is TextBoxBase || c is ComboBox ? $"{c.Name} = \"{c.Text}\"" : c is Label ? c.Text : null;
+            string text = c is CheckBox b ? $"({(b.Checked ? "x" : " ")}) {c.Text}" : c is ButtonBase ? $"[{c.Text}]"
+                : c is TextBoxBase || c is ComboBox ? $"{c.Name} = \"{c.Text}\"" : c is Label ? c.Text : null;
             if (c is ComboBox combo) text += " of " + string.Join(", ", combo.Items.Cast<object>().Select(combo.GetItemText));
             if (c is ListView list) text = string.Join(indent, list.Items.Cast<ListViewItem>().Select(i => string.Join(" | ", i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(x => x.Text))));
             return (text == null ? string.Empty : indent + text + (c.Enabled ? string.Empty : " (disabled)")) + DescribeControls(c, indent);

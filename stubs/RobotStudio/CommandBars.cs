@@ -59,7 +59,6 @@ namespace ABB.Robotics.RobotStudio.Environment
 
     public enum CommandBarPopupEnableMode
     {
-        Automatic,
         Manual
     }
 
@@ -399,11 +398,9 @@ namespace ABB.Robotics.RobotStudio.Environment
         public RibbonTab(string id, string caption)
         {
             Id = id;
-            Caption = caption;
         }
 
         public string Id { get; }
-        public string Caption { get; set; }
         public bool Visible { get; set; } = true;
         public List<RibbonGroup> Groups { get; } = new List<RibbonGroup>();
         public List<RibbonGroup> GroupCompactingOrder { get; } = new List<RibbonGroup>();
@@ -413,12 +410,8 @@ namespace ABB.Robotics.RobotStudio.Environment
     {
         public RibbonGroup(string id, string caption)
         {
-            Id = id;
-            Caption = caption;
         }
 
-        public string Id { get; }
-        public string Caption { get; set; }
         public CommandBarControlCollection Controls { get; } = new CommandBarControlCollection();
     }
 
@@ -430,7 +423,7 @@ namespace ABB.Robotics.RobotStudio.Environment
         public List<RibbonTab> RibbonTabs { get; } = new List<RibbonTab>();
     }
 
-    public class RibbonTabCollection : IEnumerable<RibbonTab>
+    public class RibbonTabCollection
     {
         private readonly List<RibbonTab> tabs = new List<RibbonTab>();
 
@@ -447,10 +440,6 @@ namespace ABB.Robotics.RobotStudio.Environment
                 UIEnvironment.ActiveRibbonTab = null;
             }
         }
-
-        public IEnumerator<RibbonTab> GetEnumerator() => tabs.GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     /// <summary>A page of the host's Options dialog.</summary>

@@ -11,7 +11,6 @@ namespace ABB.Robotics.RobotStudio.Environment
     /// <summary>A host window: its Control shown in a form of its own once the window is added to UIEnvironment.Windows.</summary>
     public abstract class Window
     {
-        private static Window activeWindow;
         private readonly Dictionary<string, bool> tabVisibility = new Dictionary<string, bool>();
         private Control control;
         private bool visible = true;
@@ -69,17 +68,11 @@ namespace ABB.Robotics.RobotStudio.Environment
         /// <summary>Whether the window shows on the ribbon tabs that SetTabVisibility does not name.</summary>
         public bool DefaultTabVisibility { get; set; } = true;
 
-        /// <summary>The window activated last (set: activates it).</summary>
+        /// <summary>Activates the window.</summary>
         public static Window ActiveWindow
         {
-            get
-            {
-                return activeWindow;
-            }
-
             set
             {
-                activeWindow = null;
                 if (value != null)
                 {
                     UIEnvironment.Windows.OnActivated(value);
@@ -133,8 +126,6 @@ namespace ABB.Robotics.RobotStudio.Environment
             }
         }
 
-        internal void SetActive() => activeWindow = this;
-
         private void Finish()
         {
             if (closed)
@@ -147,11 +138,6 @@ namespace ABB.Robotics.RobotStudio.Environment
             {
                 // The control belongs to the add-in: it is not disposed with the form.
                 HostForm.Controls.Remove(control);
-            }
-
-            if (activeWindow == this)
-            {
-                activeWindow = null;
             }
 
             UIEnvironment.Windows.Remove(this);
@@ -271,7 +257,6 @@ namespace ABB.Robotics.RobotStudio.Environment
             }
 
             windows.Add(window);
-            window.SetActive();
             if (window is DocumentWindow document)
             {
                 DocumentWindow.ActiveDocumentWindow = document;
