@@ -30,13 +30,6 @@ namespace Cognex.InSight.Net
 
         public AddSensorDialog()
         {
-            Text = "Add Sensor";
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            ShowInTaskbar = false;
-            StartPosition = FormStartPosition.CenterParent;
-            ClientSize = new Size(640, 355);
             foreach (string column in new[] { "MAC address", "Host name", "IP address", "Subnet mask", "DHCP", "Model", "On PC network" })
             {
                 list.Columns.Add(column, 88);
@@ -54,15 +47,12 @@ namespace Cognex.InSight.Net
             dhcpBox.CheckedChanged += (s, e) => ipBox.Enabled = maskBox.Enabled = !dhcpBox.Checked;
             applyButton.Click += (s, e) => Apply();
             refreshButton.Click += (s, e) => RefreshSensors();
-            Controls.AddRange(new Control[]
-            {
+            DialogForm.Build(this, "Add Sensor", new Size(640, 355), closeButton,
                 list, new Label { Text = "Host name:", Location = new Point(10, 203) }, hostNameBox,
                 new Label { Text = "IP address:", Location = new Point(10, 233) }, ipBox, dhcpBox,
                 new Label { Text = "MAC address:", Location = new Point(330, 203), Width = 95 }, macBox,
                 new Label { Text = "Subnet mask:", Location = new Point(10, 263) }, maskBox,
-                refreshButton, applyButton, closeButton, statusLabel,
-            });
-            CancelButton = closeButton;
+                refreshButton, applyButton, closeButton, statusLabel);
             RefreshSensors();
         }
 
@@ -137,6 +127,27 @@ namespace Cognex.InSight.Net
             ipBox.Text = s?.IPAddress ?? string.Empty;
             maskBox.Text = s?.SubnetMask ?? string.Empty;
             dhcpBox.Checked = s?.Dhcp ?? false;
+        }
+    }
+}
+
+namespace Cognex.InSight
+{
+    /// <summary>How the library's own dialogs are made.</summary>
+    internal static class DialogForm
+    {
+        /// <summary>Makes the form a fixed-size dialog centred on its owner with these controls; cancel closes it.</summary>
+        internal static void Build(Form form, string caption, Size clientSize, Button cancel, params Control[] controls)
+        {
+            form.Text = caption;
+            form.FormBorderStyle = FormBorderStyle.FixedDialog;
+            form.MaximizeBox = false;
+            form.MinimizeBox = false;
+            form.ShowInTaskbar = false;
+            form.StartPosition = FormStartPosition.CenterParent;
+            form.ClientSize = clientSize;
+            form.Controls.AddRange(controls);
+            form.CancelButton = cancel;
         }
     }
 }

@@ -17,26 +17,16 @@ namespace Cognex.InSight.Controls.Authorization
 
         public SensorLogOnForm()
         {
-            Text = "Log On";
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            ShowInTaskbar = false;
-            StartPosition = FormStartPosition.CenterParent;
-            ClientSize = new Size(300, 145);
             var logOn = new Button { Text = "Log On", Location = new Point(20, 108), Width = 80 };
             var logOff = new Button { Text = "Log Off", Location = new Point(110, 108), Width = 80 };
             var cancel = new Button { Text = "Cancel", Location = new Point(200, 108), Width = 80, DialogResult = DialogResult.Cancel };
             logOn.Click += (s, e) => OnLogOn?.Invoke();
             logOff.Click += (s, e) => OnLogOff?.Invoke();
-            Controls.AddRange(new Control[]
-            {
+            DialogForm.Build(this, "Log On", new Size(300, 145), cancel,
                 new Label { Text = "User:", Location = new Point(15, 18), Width = 80 }, userBox,
                 new Label { Text = "Password:", Location = new Point(15, 48), Width = 80 }, passwordBox,
-                rememberBox, logOn, logOff, cancel,
-            });
+                rememberBox, logOn, logOff, cancel);
             AcceptButton = logOn;
-            CancelButton = cancel;
         }
 
         public event Action OnLogOn;
