@@ -80,12 +80,42 @@ namespace Cognex.InSight.EZBuilderView.ContextPane
         CvsAction FilmstripAppStep { get; }
     }
 
+    /// <summary>A control with a selected tool: a new selection calls OnSelectedToolChanged, then raises SelectedToolChanged.</summary>
+    public class SelectedToolControl : UserControl
+    {
+        private EasyBuilderTool selectedTool;
+
+        public event EventHandler SelectedToolChanged;
+
+        public EasyBuilderTool SelectedTool
+        {
+            get
+            {
+                return selectedTool;
+            }
+            set
+            {
+                if (selectedTool == value)
+                {
+                    return;
+                }
+                selectedTool = value;
+                OnSelectedToolChanged();
+                SelectedToolChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        protected virtual void OnSelectedToolChanged()
+        {
+        }
+    }
+
     /// <summary>
     /// Walks the application steps: each state shows the control that
     /// EasyBuilderControlFactory.Factory gives for it. Its commands act on the display set in
     /// EZDisplay; a tool kind picked in the tool palette is added to that display's job.
     /// </summary>
-    public class ContextPane : UserControl, IContextPane
+    public class ContextPane : SelectedToolControl, IContextPane
     {
         private readonly Label title;
         private readonly Panel host;
@@ -94,7 +124,6 @@ namespace Cognex.InSight.EZBuilderView.ContextPane
         private EasyBuilderState toolEditReturn = EasyBuilderState.GetStarted;
         private EasyBuilderDisplay display;
         private IToolTypeTreeControl palette;
-        private EasyBuilderTool selectedTool;
 
         public ContextPane()
         {
@@ -139,8 +168,6 @@ namespace Cognex.InSight.EZBuilderView.ContextPane
 
         public event EventHandler<EasyBuilderStateChangeEventArgs> StateChanged;
 
-        public event EventHandler SelectedToolChanged;
-
         /// <summary>Raised, with the pane as sender, when adding a tool from the palette has ended.</summary>
         public event EventHandler ToolAddEditComplete;
 
@@ -175,24 +202,6 @@ namespace Cognex.InSight.EZBuilderView.ContextPane
         }
 
         public IEasyBuilderStateControl CurrentStateControl { get; private set; }
-
-        public EasyBuilderTool SelectedTool
-        {
-            get
-            {
-                return selectedTool;
-            }
-            set
-            {
-                if (selectedTool == value)
-                {
-                    return;
-                }
-                selectedTool = value;
-                ApplySelection();
-                SelectedToolChanged?.Invoke(this, EventArgs.Empty);
-            }
-        }
 
         /// <summary>The display the pane's commands act on.</summary>
         public EasyBuilderDisplay EZDisplay
@@ -294,6 +303,8 @@ namespace Cognex.InSight.EZBuilderView.ContextPane
             }
         }
 
+        protected override void OnSelectedToolChanged() => ApplySelection();
+
         protected override void Dispose(bool disposing)
         {
             if (disposing && Active == this)
@@ -321,7 +332,7 @@ namespace Cognex.InSight.EZBuilderView.ContextPane
             WindowsControlFactory factory = EasyBuilderControlFactory.Factory ?? new WindowsControlFactory();
             IEasyBuilderStateControl control = factory.GetStateEditControl(state) ?? factory.GetStateEditControl(EasyBuilderState.Simple);
             control.EZSystem = display?.EZSystem;
-            control.SelectedTool = selectedTool;
+            control.SelectedTool = SelectedTool;
             control.ShowImmediateFeedback = ShowImmediateFeedback.Activated;
             control.SelectedToolGraphicsOnly = ShowSelectedToolGraphicsOnly.Activated;
             control.SelectedToolChanged += StateControl_SelectedToolChanged;
@@ -339,12 +350,12 @@ namespace Cognex.InSight.EZBuilderView.ContextPane
         {
             if (CurrentStateControl != null)
             {
-                CurrentStateControl.SelectedTool = selectedTool;
+                CurrentStateControl.SelectedTool = SelectedTool;
                 CurrentStateControl.SelectedToolGraphicsOnly = ShowSelectedToolGraphicsOnly.Activated;
             }
             if (display != null)
             {
-                display.Display.OnlyToolName = ShowSelectedToolGraphicsOnly.Activated ? selectedTool?.Name : null;
+                display.Display.OnlyToolName = ShowSelectedToolGraphicsOnly.Activated ? SelectedTool?.Name : null;
                 display.Display.Invalidate();
             }
         }
@@ -378,7 +389,7 @@ namespace Cognex.InSight.EZBuilderView.ContextPane
 
         private void System_ToolsChanged(object sender, EventArgs e)
         {
-            if (selectedTool != null && display.EZSystem.Job?.Tools.Contains(selectedTool.JobTool) != true)
+            if (SelectedTool != null && display.EZSystem.Job?.Tools.Contains(SelectedTool.JobTool) != true)
             {
                 SelectedTool = null;
             }

@@ -54,12 +54,11 @@ namespace Cognex.InSight.EZBuilderView.Controls
     /// A plain step control: a heading and a list (text lines, or tools that can be selected),
     /// filled again whenever the step is shown or the job changes.
     /// </summary>
-    public class StepControl : UserControl, IEasyBuilderStateControl
+    public class StepControl : SelectedToolControl, IEasyBuilderStateControl
     {
         private readonly Func<EasyBuilderSystem, IEnumerable<object>> items;
         private readonly ListBox list = new ListBox { Dock = DockStyle.Fill, IntegralHeight = false };
         private EasyBuilderSystem system;
-        private EasyBuilderTool selectedTool;
         private bool active;
         private bool filling;
 
@@ -77,8 +76,6 @@ namespace Cognex.InSight.EZBuilderView.Controls
                 }
             };
         }
-
-        public event EventHandler SelectedToolChanged;
 
         public bool Active
         {
@@ -124,24 +121,6 @@ namespace Cognex.InSight.EZBuilderView.Controls
             }
         }
 
-        public EasyBuilderTool SelectedTool
-        {
-            get
-            {
-                return selectedTool;
-            }
-            set
-            {
-                if (selectedTool == value)
-                {
-                    return;
-                }
-                selectedTool = value;
-                OnSelectedToolChanged();
-                SelectedToolChanged?.Invoke(this, EventArgs.Empty);
-            }
-        }
-
         public bool ShowImmediateFeedback { get; set; }
 
         public bool SelectedToolGraphicsOnly { get; set; }
@@ -178,10 +157,10 @@ namespace Cognex.InSight.EZBuilderView.Controls
         public static IEnumerable<object> ResultLines(EasyBuilderSystem system) =>
             system?.Job?.Tags.Select(t => (object)(t.Name + " = " + string.Join("; ", t.Values))) ?? Enumerable.Empty<object>();
 
-        protected virtual void OnSelectedToolChanged()
+        protected override void OnSelectedToolChanged()
         {
             filling = true;
-            list.SelectedItem = selectedTool != null && list.Items.Contains(selectedTool) ? selectedTool : null;
+            list.SelectedItem = SelectedTool != null && list.Items.Contains(SelectedTool) ? SelectedTool : null;
             filling = false;
         }
 
