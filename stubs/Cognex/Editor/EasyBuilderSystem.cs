@@ -319,6 +319,32 @@ namespace Cognex.InSight.Controls.Display.EZBuilder
             return tool;
         }
 
+        /// <summary>
+        /// Moves handler from the old system's EasyBuilderJobChanged, ToolsChanged and ResultsChanged (and
+        /// InSightStateChanged, where it had it) to the new system's; withState hooks InSightStateChanged too.
+        /// </summary>
+        internal static void Follow(ref EasyBuilderSystem system, EasyBuilderSystem value, EventHandler handler, bool withState)
+        {
+            if (system != null)
+            {
+                system.EasyBuilderJobChanged -= handler;
+                system.ToolsChanged -= handler;
+                system.ResultsChanged -= handler;
+                system.InSightStateChanged -= handler;
+            }
+            system = value;
+            if (system != null)
+            {
+                system.EasyBuilderJobChanged += handler;
+                system.ToolsChanged += handler;
+                system.ResultsChanged += handler;
+                if (withState)
+                {
+                    system.InSightStateChanged += handler;
+                }
+            }
+        }
+
         internal void OnJobChanged() => EasyBuilderJobChanged?.Invoke(this, EventArgs.Empty);
 
         private void OnToolsChanged() => ToolsChanged?.Invoke(this, EventArgs.Empty);

@@ -274,19 +274,7 @@ namespace Cognex.InSight.EZBuilderView
             }
             set
             {
-                if (system != null)
-                {
-                    system.EasyBuilderJobChanged -= System_Changed;
-                    system.ToolsChanged -= System_Changed;
-                    system.ResultsChanged -= System_Changed;
-                }
-                system = value;
-                if (system != null)
-                {
-                    system.EasyBuilderJobChanged += System_Changed;
-                    system.ToolsChanged += System_Changed;
-                    system.ResultsChanged += System_Changed;
-                }
+                EasyBuilderSystem.Follow(ref system, value, System_Changed, false);
                 Fill();
             }
         }

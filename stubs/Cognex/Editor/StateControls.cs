@@ -103,21 +103,7 @@ namespace Cognex.InSight.EZBuilderView.Controls
             }
             set
             {
-                if (system != null)
-                {
-                    system.EasyBuilderJobChanged -= System_Changed;
-                    system.ToolsChanged -= System_Changed;
-                    system.ResultsChanged -= System_Changed;
-                    system.InSightStateChanged -= System_Changed;
-                }
-                system = value;
-                if (system != null)
-                {
-                    system.EasyBuilderJobChanged += System_Changed;
-                    system.ToolsChanged += System_Changed;
-                    system.ResultsChanged += System_Changed;
-                    system.InSightStateChanged += System_Changed;
-                }
+                EasyBuilderSystem.Follow(ref system, value, System_Changed, true);
             }
         }
 
