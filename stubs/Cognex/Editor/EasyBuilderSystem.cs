@@ -364,15 +364,7 @@ namespace Cognex.InSight.Controls.Display.EZBuilder
 
         private void HookJob()
         {
-            if (job != null)
-            {
-                job.Changed -= Job_Changed;
-            }
-            job = inSight?.Job;
-            if (job != null)
-            {
-                job.Changed += Job_Changed;
-            }
+            CvsJob.Follow(ref job, inSight?.Job, Job_Changed);
             tools.Clear();
         }
 

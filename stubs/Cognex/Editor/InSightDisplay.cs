@@ -444,15 +444,7 @@ namespace Cognex.InSight.Controls.Display
 
         private void InSight_JobChanged(object sender, EventArgs e)
         {
-            if (job != null)
-            {
-                job.Changed -= Job_Changed;
-            }
-            job = inSight?.Job;
-            if (job != null)
-            {
-                job.Changed += Job_Changed;
-            }
+            CvsJob.Follow(ref job, inSight?.Job, Job_Changed);
             pending.Clear();
             FillGrid();
             Edit.UpdateAvailability();

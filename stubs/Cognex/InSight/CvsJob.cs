@@ -21,6 +21,20 @@ namespace Cognex.InSight
 
         public void OnChanged() => Changed?.Invoke(this, EventArgs.Empty);
 
+        /// <summary>Moves handler from the old job's Changed to the new job's.</summary>
+        internal static void Follow(ref CvsJob job, CvsJob value, EventHandler handler)
+        {
+            if (job != null)
+            {
+                job.Changed -= handler;
+            }
+            job = value;
+            if (job != null)
+            {
+                job.Changed += handler;
+            }
+        }
+
         public IEnumerable<CvsResultTag> Tags => Tools.SelectMany(t => t.Results);
 
         public CvsResultTag FindTag(string name) => Tags.FirstOrDefault(t => t.Name == name);
