@@ -37,6 +37,20 @@ namespace IntegratedVision.Tests
             ApiConfiguration.LocalAppDataDirectory = Path.Combine(Folder, "appdata");
             ShellTaskDialog.Answer = text => { Messages.Add(text); return Answer; };
             Host.Program.Setup(StationFile);
+            // An emulator that Vision left running ends with the tests.
+            AppDomain.CurrentDomain.DomainUnload += (s, e) => EndEmulator();
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => EndEmulator();
+        }
+
+        private static void EndEmulator()
+        {
+            try
+            {
+                EmulatorServices.CameraEmulator?.Kill();
+            }
+            catch (InvalidOperationException)
+            {
+            }
         }
 
         internal static string Run(string command) => Host.Program.Run(command);
