@@ -159,7 +159,7 @@ namespace IntegratedVision
             {
                 if (window.Connected)
                 {
-                    Disconnect(window.EzbDisplay);
+                    Disconnect(window.EzbDisplay, window);
                 }
 
                 window.EzbDisplay.Connect(networkCamera.Sensor, Explorer.Username, Explorer.Password);

@@ -34,8 +34,8 @@ namespace IntegratedVision
         /// <summary>Takes a connected camera's system: its events are passed on with the system as sender.</summary>
         internal void AddSystem(EasyBuilderSystem system)
         {
-            system.InSight.StateChanged += InSight_StateChanged;
-            system.InSight.ResultsChanged += InSight_ResultsChanged;
+            system.InSightStateChanged += System_InSightStateChanged;
+            system.ResultsChanged += System_ResultsChanged;
             system.EasyBuilderJobChanged += System_EasyBuilderJobChanged;
             system.ToolsChanged += System_ToolsChanged;
             Mappings[system] = null;
@@ -48,8 +48,8 @@ namespace IntegratedVision
                 return;
             }
 
-            system.InSight.StateChanged -= InSight_StateChanged;
-            system.InSight.ResultsChanged -= InSight_ResultsChanged;
+            system.InSightStateChanged -= System_InSightStateChanged;
+            system.ResultsChanged -= System_ResultsChanged;
             system.EasyBuilderJobChanged -= System_EasyBuilderJobChanged;
             system.ToolsChanged -= System_ToolsChanged;
         }
@@ -189,9 +189,9 @@ namespace IntegratedVision
             return tag != null && index >= 0 && index < tag.Values.Length ? tag : null;
         }
 
-        private void InSight_StateChanged(object sender, EventArgs e) => Raise(InSightStateChanged, sender);
+        private void System_InSightStateChanged(object sender, EventArgs e) => InSightStateChanged?.Invoke(sender, e);
 
-        private void InSight_ResultsChanged(object sender, EventArgs e) => Raise(ResultsChanged, sender);
+        private void System_ResultsChanged(object sender, EventArgs e) => ResultsChanged?.Invoke(sender, e);
 
         private void System_ToolsChanged(object sender, EventArgs e) => ToolNameChanged?.Invoke(sender, e);
 
@@ -201,16 +201,6 @@ namespace IntegratedVision
             var system = (EasyBuilderSystem)sender;
             InitMapping(system);
             JobConfirmation?.Invoke(system, new JobConfirmationEventArgs(false));
-        }
-
-        /// <summary>Passes on an event of a system's camera with the system as sender.</summary>
-        private void Raise(EventHandler handler, object inSight)
-        {
-            EasyBuilderSystem system = Mappings.Keys.FirstOrDefault(s => s.InSight == inSight);
-            if (system != null)
-            {
-                handler?.Invoke(system, EventArgs.Empty);
-            }
         }
     }
 }
