@@ -19,20 +19,10 @@ namespace IntegratedVision.Tests
     {
         private static ContextPane Pane => (ContextPane)IntegratedVisionCommands.EasyBuilderControls.ContextPane;
 
-        /// <summary>Vision open, CAM1 selected and connected as a user does it; the document window.</summary>
-        internal static EasyBuilderDocumentWindow Connect()
-        {
-            TestHost.StartVision();
-            TestHost.Run("select IRC5_1/VisionSystem/CAM1");
-            TestHost.Pump(() => CommandBarButton.FromID("Connect").QueryEnabled());
-            Assert.Equal("done", TestHost.Run("click Connect"));
-            return EasyBuilderDocumentWindow.ActiveEasyBuilderDisplay;
-        }
-
         [Fact]
         public void BoundCommandsRunTheirActionsOnTheConnectedCamera()
         {
-            EasyBuilderDocumentWindow window = Connect();
+            EasyBuilderDocumentWindow window = TestHost.ConnectPartCam();
             CvsInSightDisplay display = window.EzbDisplay.Display;
             CommandBarButton rotate = CommandBarButton.FromID("RotateImage"), record = CommandBarButton.FromID("Record");
             int saves = 0;
@@ -77,7 +67,7 @@ namespace IntegratedVision.Tests
         [Fact]
         public void DisabledCommandsSayWhy()
         {
-            Connect();
+            TestHost.ConnectPartCam();
             string station = File.ReadAllText(TestHost.StationFile);
             ControllerCameraInfo camera = CameraManager.GetControllerCamera(ControllerManager.FindObject("IRC5_1/VisionSystem/CAM1"));
             try
@@ -110,7 +100,7 @@ namespace IntegratedVision.Tests
         [Fact]
         public void StepsSetTheContextPaneAndItsCaption()
         {
-            EasyBuilderDocumentWindow window = Connect();
+            EasyBuilderDocumentWindow window = TestHost.ConnectPartCam();
             CvsInSightDisplay display = window.EzbDisplay.Display;
             try
             {
@@ -149,7 +139,7 @@ namespace IntegratedVision.Tests
         [Fact]
         public void EditCommandsWorkOnTheSelectedTool()
         {
-            EasyBuilderDocumentWindow window = Connect();
+            EasyBuilderDocumentWindow window = TestHost.ConnectPartCam();
             try
             {
                 Assert.Equal("disabled: ", TestHost.Run("click EditCopy"));

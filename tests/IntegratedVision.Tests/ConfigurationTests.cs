@@ -20,9 +20,7 @@ namespace IntegratedVision.Tests
         /// <summary>Runs the body with PartCam (IRC5_1/VisionSystem/CAM1) selected and connected; closes its window and restores its names after.</summary>
         private static void WithPartCamConnected(Action body)
         {
-            TestHost.StartVision();
-            TestHost.Run("select IRC5_1/VisionSystem/CAM1");
-            Assert.Equal("done", TestHost.Run("click Connect"));
+            TestHost.ConnectPartCam();
             try
             {
                 body();

@@ -27,9 +27,7 @@ namespace IntegratedVision.Tests
         [Fact]
         public void PropertiesShowsTheControllersCameraAndRefreshCamerasReadsTheStationFileAgain()
         {
-            TestHost.StartVision();
-            TestHost.Run("select IRC5_1/VisionSystem/CAM1");
-            Assert.Equal("done", TestHost.Run("click Connect"));
+            TestHost.ConnectPartCam();
             try
             {
                 var rows = new Dictionary<string, string>();

@@ -126,10 +126,7 @@ namespace IntegratedVision.Tests
         /// <summary>Connects CAM1, shows the Map Results step in a window big enough for its grid and puts the camera online, which enables the step.</summary>
         private static ResultMappingContextControl OpenMapResults()
         {
-            TestHost.StartVision();
-            TestHost.Run("select IRC5_1/VisionSystem/CAM1");
-            TestHost.Pump(() => CommandBarButton.FromID("Connect").QueryEnabled());
-            Assert.Equal("done", TestHost.Run("click Connect"));
+            TestHost.ConnectPartCam();
             Assert.Equal("done", TestHost.Run("click MapResults"));
             Assert.Equal("done", TestHost.Run("click Online"));
             var control = (ResultMappingContextControl)IntegratedVisionCommands.EasyBuilderControls.ContextPane.CurrentStateControl;

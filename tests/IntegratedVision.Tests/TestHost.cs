@@ -79,6 +79,16 @@ namespace IntegratedVision.Tests
             }
         }
 
+        /// <summary>Vision open, CAM1 (PartCam) selected and connected as a user does it; the document window.</summary>
+        internal static EasyBuilderDocumentWindow ConnectPartCam()
+        {
+            StartVision();
+            Run("select IRC5_1/VisionSystem/CAM1");
+            Pump(() => ABB.Robotics.RobotStudio.Environment.CommandBarButton.FromID("Connect").QueryEnabled());
+            Assert.Equal("done", Run("click Connect"));
+            return EasyBuilderDocumentWindow.ActiveEasyBuilderDisplay;
+        }
+
         /// <summary>Runs a command that opens a modal dialog; act gets the dialog once it is shown and must close it.</summary>
         internal static string RunWithDialog(string command, Action<Form> act)
         {

@@ -29,7 +29,7 @@ namespace IntegratedVision.Tests
         {
             TestHost.StartVision();
             Assert.Equal("disabled: " + R.ReasonNoCamera, TestHost.Run("gallery LocatePartGallery"));
-            EasyBuilderDocumentWindow window = CommandTests.Connect();
+            EasyBuilderDocumentWindow window = TestHost.ConnectPartCam();
             try
             {
                 TestHost.Run("click Online");
@@ -54,7 +54,7 @@ namespace IntegratedVision.Tests
 
                 Assert.Equal("done", TestHost.Run("click Close"));
                 Assert.Equal(tool, ((string[])Options.GetValue("RobotStudio", "IntegratedVision.RecentLocationTools"))[0]);
-                window = CommandTests.Connect();
+                window = TestHost.ConnectPartCam();
                 Assert.Equal(tool, RecentLocationTools[0]);
                 Assert.Contains("0: == " + R.GalleryRecent, TestHost.Run("gallery LocatePartGallery"));
                 Assert.Contains(CommandBarGalleryPopup.FromID("LocatePartGallery").VisibleItems.Take(3), c => c.Tag?.GetType().Name == tool);
@@ -68,7 +68,7 @@ namespace IntegratedVision.Tests
         [Fact]
         public void RecentListPutsANewToolFirstKeepsAKnownOneInPlaceAndHoldsTwo()
         {
-            CommandTests.Connect();
+            TestHost.ConnectPartCam();
             try
             {
                 TestHost.Run("gallery LocatePartGallery");
