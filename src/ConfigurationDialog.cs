@@ -67,8 +67,9 @@ namespace IntegratedVision
             {
                 await Apply();
             }
-            catch
+            catch (Exception ex)
             {
+                IntegratedVisionAddIn.LogMessage(Resources.ErrorUnexpected, ex);
             }
         }
 

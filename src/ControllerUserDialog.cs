@@ -76,8 +76,9 @@ namespace IntegratedVision
             {
                 await Apply();
             }
-            catch
+            catch (Exception ex)
             {
+                IntegratedVisionAddIn.LogMessage(Resources.ErrorUnexpected, ex);
             }
         }
 
@@ -198,7 +199,6 @@ namespace IntegratedVision
             // buttonOK
             // 
             resources.ApplyResources(this.buttonOK, "buttonOK");
-            this.buttonOK.DialogResult = DialogResult.OK;
             this.buttonOK.Name = "buttonOK";
             this.buttonOK.UseVisualStyleBackColor = true;
             this.buttonOK.Click += new EventHandler(this.buttonOK_Click);

@@ -78,6 +78,22 @@ namespace IntegratedVision.Tests
         }
 
         [Fact]
+        public void ControllerUserShowsThatTheCameraIsNotConnectedAndStaysOpen()
+        {
+            string seen = null;
+            WithPartCamConnected(() => TestHost.RunWithDialog("click ControllerUser", d =>
+            {
+                TestHost.Run("click Disconnect");
+                int count = TestHost.Messages.Count;
+                TestHost.Find<Button>(d, "buttonOK").PerformClick();
+                seen = string.Join("|", TestHost.Messages.Skip(count)) + " " + d.DialogResult;
+                d.Close();
+            }));
+
+            Assert.Equal(Resources.ErrorFailedCameraDisconnected + " " + DialogResult.None, seen);
+        }
+
+        [Fact]
         public void OkIsEnabledOnlyForAChangedNameThatIsBothARapidNameAndAHostName()
         {
             WithPartCamConnected(() =>
