@@ -174,6 +174,7 @@ namespace IntegratedVision
       EasyBuilderControlFactory.Factory = new RobotStudioControlFactory();
 
       // Part of notification regarding Vision Tools search follows
+      EasyBuilderSystem.AdditionalAddInLocation = location;
       Trace.TraceInformation("EasyBuilderSystem.AdditionalAddInLocation = \"{0}\"", location);
       // The add-in list file is read only to trace which assemblies were searched for vision
       // tools. A missing file is traced as an error but does not stop initialization.

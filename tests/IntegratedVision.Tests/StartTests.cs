@@ -4,6 +4,8 @@ using System.Diagnostics;
 using System.IO;
 using ABB.Robotics.RobotStudio;
 using ABB.Robotics.RobotStudio.Environment;
+using Cognex.Explorer.InSight;
+using Cognex.InSight.Controls.Display.EZBuilder;
 using RobotStudio.API.Internal;
 using Xunit;
 
@@ -36,6 +38,7 @@ namespace IntegratedVision.Tests
                     Assert.Contains("Context: Context - ", windows);
                     Assert.Contains("Results: Results", windows);
                     Assert.NotNull(UIEnvironment.RibbonTabs["ABB.Robotics.RobotStudio.IntegratedVision"]);
+                    Assert.Equal(Path.GetDirectoryName(typeof(IntegratedVisionAddIn).Assembly.Location), EasyBuilderSystem.AdditionalAddInLocation);
 
                     // One emulator is found or started, logged, and kept over the next timer ticks.
                     TestHost.Pump(EmulatorServices.IsEmulatorStarted);

@@ -227,8 +227,8 @@ namespace Cognex.InSight.Controls.Display.EZBuilder
         /// <summary>Raised when the sensor's state changes (connected, online, offline).</summary>
         public event EventHandler InSightStateChanged;
 
-        /// <summary>The folder searched for further tool assemblies: the library's own folder.</summary>
-        public static string AdditionalAddInLocation => Path.GetDirectoryName(typeof(EasyBuilderSystem).Assembly.Location);
+        /// <summary>The folder that the host add-in names for further tool assemblies.</summary>
+        public static string AdditionalAddInLocation { get; set; }
 
         public CvsInSight InSight
         {
