@@ -216,9 +216,14 @@ namespace IntegratedVision
         // Monitors for the camera emulator process and stores a reference to it.
         static void ProcTimer_Tick(object sender, EventArgs e)
         {
-            var currentSessionId = Process.GetCurrentProcess().SessionId;
+            int currentSessionId;
+            using (Process current = Process.GetCurrentProcess())
+            {
+                currentSessionId = current.SessionId;
+            }
             Process tempProc = null;
-            foreach (Process p in Process.GetProcessesByName("In-Sight"))
+            Process[] processes = Process.GetProcessesByName("In-Sight");
+            foreach (Process p in processes)
             {
                 // A process that this add-in started, or adopted on an earlier tick, takes
                 // priority. It is kept even if another In-Sight process from this session appears
@@ -228,8 +233,9 @@ namespace IntegratedVision
                     tempProc = CameraEmulator;
                     break;
                 }
-                // Process name matches, not one we started, look for one in our Windows Session.
-                if (p.SessionId == currentSessionId)
+                // Process name matches, not one we started, look for one in our Windows Session
+                // while ours is not running.
+                if (!IsEmulatorStarted() && p.SessionId == currentSessionId)
                 {
                     // Reading MainModule can throw for processes we cannot inspect. In that case
                     // this candidate is skipped and the search goes on.
@@ -244,6 +250,10 @@ namespace IntegratedVision
                         continue;
                     }
                 }
+            }
+            foreach (Process p in processes.Where(x => x != tempProc))
+            {
+                p.Dispose();
             }
             // Something new happened, let's re-assign CameraEmulator which may have returned null.
             if(tempProc != CameraEmulator)

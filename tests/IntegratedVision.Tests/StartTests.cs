@@ -66,5 +66,36 @@ namespace IntegratedVision.Tests
                 Logger.MessageAdded -= record;
             }
         }
+
+        [Fact]
+        public void TheEmulatorThatVisionStartedIsKeptWhileAnotherRunsInTheSession()
+        {
+            TestHost.StartVision();
+            TestHost.Run("click Close");
+            string exe = Path.Combine(InSightOptions.Options.CustomEmulatorPath, EmulatorServices.EmulatorExecutable);
+            Process ours = null;
+            using (Process other = Process.Start(new ProcessStartInfo(exe) { UseShellExecute = false }))
+            {
+                try
+                {
+                    EmulatorServices.StartEmulator();
+                    ours = EmulatorServices.CameraEmulator;
+                    Assert.True(other.Id < ours.Id, "listed first");
+                    TestHost.StartVision();
+                    var watch = Stopwatch.StartNew();
+                    TestHost.Pump(() => watch.ElapsedMilliseconds > 2500);
+                    Assert.Same(ours, EmulatorServices.CameraEmulator);
+                }
+                finally
+                {
+                    other.Kill();
+                    TestHost.Run("click Close");
+                    if (ours != null && !ours.HasExited)
+                    {
+                        ours.Kill();
+                    }
+                }
+            }
+        }
     }
 }
