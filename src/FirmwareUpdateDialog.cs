@@ -419,7 +419,8 @@ namespace IntegratedVision {
 
                 DisposeCancel();
 
-                UpdateControls(State.Normal, String.Empty);
+                // A scan that found nothing to install keeps its message; a found one clears it.
+                UpdateControls(State.Normal, CurrentFUPModel == null ? null : String.Empty);
             }
         }
 
@@ -510,7 +511,8 @@ namespace IntegratedVision {
                     progressBar.Maximum = 200;
                     btnUpdateCancel.Enabled = false;
                     btnRefreshVersions.Enabled = false;
-                    btnClose.Enabled = false;
+                    // The camera may never answer the announce, so the dialog can still be closed.
+                    btnClose.Enabled = true;
                     textBoxUser.Enabled = textBoxPassword.Enabled = comboVersions.Enabled = false;
                     break;
                 }

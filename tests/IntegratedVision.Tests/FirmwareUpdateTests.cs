@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using ABB.Robotics.RobotStudio.Controllers;
 using Cognex.Cnx.Net.Implementation;
 using Cognex.InSight.Net;
@@ -90,6 +91,35 @@ namespace IntegratedVision.Tests
                     combo.SelectedIndex = combo.Items.Count - 1;
                     Assert.True(enabled == TestHost.Find<Button>(dialog, "btnUpdateCancel").Enabled, installed);
                 }
+                dialog.Close();
+            }
+        }
+
+        [Fact]
+        public void AScanWithNoFittingFileSaysSoAndACameraThatNeverAnswersCanStillBeClosed()
+        {
+            XElement before = TestHost.EditSensor(PartCamMac, e => e.SetAttributeValue("hwType", "5705"));
+            try
+            {
+                using (var dialog = new FirmwareUpdateDialog(new ControllerCameraInfo { MACAddress = PartCamMac, CameraModel = "IS5705", FirmwareVersion = "6.1.0" }))
+                {
+                    dialog.Show();
+                    TestHost.Pump(() => TestHost.Find<Button>(dialog, "btnRefreshVersions").Enabled);
+                    Assert.Equal(Resources.FirmwareNoMatch, TestHost.Find<Label>(dialog, "labelStatus").Text);
+                    dialog.Close();
+                }
+            }
+            finally
+            {
+                TestHost.EditSensor(PartCamMac, e => e.ReplaceAttributes(before.Attributes()));
+            }
+
+            using (var dialog = new FirmwareUpdateDialog(new ControllerCameraInfo { MACAddress = "00:d0:24:0a:ff:ff", CameraModel = "IS7802M", FirmwareVersion = "6.1.0" }))
+            {
+                dialog.Show();
+                var watch = System.Diagnostics.Stopwatch.StartNew();
+                TestHost.Pump(() => watch.ElapsedMilliseconds > 500);
+                Assert.True(TestHost.Find<Button>(dialog, "btnClose").Enabled);
                 dialog.Close();
             }
         }

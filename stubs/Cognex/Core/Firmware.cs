@@ -295,8 +295,10 @@ namespace Cognex.InSight.FirmwareUpdate
             CancellationToken token, IReadOnlyList<FirmwareFileModel> files, string user, string password)
         {
             CheckDisposed();
-            return sensors.Select(sensor => Task.Run(() =>
+            return sensors.Select(sensor => Task.Run(async () =>
             {
+                // The device takes a moment to answer, as a device on the wire does.
+                await Task.Delay(50).ConfigureAwait(false);
                 var model = new FirmwareUpdateModel(sensor);
                 if (SensorNetwork.Find(sensor.MacAddress) == null)
                 {
