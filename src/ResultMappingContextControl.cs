@@ -714,6 +714,7 @@ namespace IntegratedVision
                         r => ResultMappingService.Instance.DependsOnA0(EZSystem, group, r));
                     groupCell.ErrorText = dependsOnA0 ? null : string.Format(
                         Properties.Resources.ErrorGroupIsConstant, group);
+                    isValid &= dependsOnA0;
                 }
             }
 
@@ -745,6 +746,9 @@ namespace IntegratedVision
             grdMapping.EditingControlShowing -= grdMapping_EditingControlShowing;
 
             grdMapping.Rows.Clear();
+            // The grid no longer shows the current item type, so selecting an item type below
+            // must not store the grid into it.
+            CurrentItemType = null;
             foreach (Component.Names name in Enum.GetValues(typeof(Component.Names)))
             {
                 var dataType = Component.GetDataType(name);

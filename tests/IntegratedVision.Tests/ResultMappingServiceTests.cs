@@ -34,6 +34,13 @@ namespace IntegratedVision.Tests
                 Choose(grid, 3, "Pattern_1");
                 Choose(grid, 3, "Score", "colResult");
                 Assert.Equal(new[] { "312.4", "240.8", "96.2" }, new[] { 0, 1, 6 }.Select(r => TestHost.Find<DataGridView>(control, "grdTarget")[1, r].Value));
+                // Leaving the step and coming back rebuilds the grid from the camera; the item type keeps its rows.
+                TestHost.Run("click SetUpImage");
+                TestHost.Run("click MapResults");
+                control = (ResultMappingContextControl)IntegratedVisionCommands.EasyBuilderControls.ContextPane.CurrentStateControl;
+                grid = TestHost.Find<DataGridView>(control, "grdMapping");
+                Assert.Equal(3, Service.GetMapping(control.EZSystem).ItemTypes[0].Components.Count);
+                Assert.Equal("Pattern_1", grid["colResultGroup", 0].Value);
 
                 TestHost.Run("click Online");
                 Assert.Equal("done", TestHost.Run("click SaveJobAs"));
@@ -113,6 +120,11 @@ namespace IntegratedVision.Tests
                 Assert.Equal("Constant", grid["colResultGroup", 3].Value);
                 Assert.Equal(("Fixed_1", "Count"), (grid["colResultGroup", 4].Value, grid["colResult", 4].Value));
                 Assert.True(Service.VerifyMapping(system));
+
+                // A group with no image result is refused, and the mapping is not written to the camera.
+                Choose(grid, 5, "Fixed_1");
+                Assert.DoesNotContain("CT_N3", system.Job.MappingData);
+                Assert.True(TestHost.Find<Button>(control, "btnRevert").Enabled);
 
                 system.Job.Tools.RemoveAll(t => t.Name == "Mixed_1");
                 Assert.False(Service.VerifyMapping(system));
