@@ -58,6 +58,10 @@ namespace IntegratedVision
                 // disposal.
                 EzbDisplay.Display.ImageOrientationChanged -= InSightDisplay_ImageOrientationChanged;
                 EzbDisplay.Display.MouseDown -= InSightDisplay_MouseDown;
+                // The menu may be the display's own, so the zoom items and their handler leave it.
+                MenuStrip.ItemClicked -= MenuStrip_ItemClicked;
+                MenuStrip.Items.RemoveByKey("ZoomIn");
+                MenuStrip.Items.RemoveByKey("ZoomOut");
                 EzbDisplay = null;
             }
 
@@ -127,8 +131,8 @@ namespace IntegratedVision
             // Reuse the display's own context menu when it has one, so the zoom items are added
             // after its existing entries.
             MenuStrip = (EzbDisplay.Display.ContextMenuStrip != null) ? EzbDisplay.Display.ContextMenuStrip : new ContextMenuStrip();
-            MenuStrip.Items.Add((CommandBarButton.FromID("ZoomIn")).Caption, IntegratedVision.Properties.Resources.ZoomIn);
-            MenuStrip.Items.Add((CommandBarButton.FromID("ZoomOut")).Caption, IntegratedVision.Properties.Resources.ZoomOut);
+            MenuStrip.Items.Add((CommandBarButton.FromID("ZoomIn")).Caption, IntegratedVision.Properties.Resources.ZoomIn).Name = "ZoomIn";
+            MenuStrip.Items.Add((CommandBarButton.FromID("ZoomOut")).Caption, IntegratedVision.Properties.Resources.ZoomOut).Name = "ZoomOut";
             MenuStrip.ItemClicked += MenuStrip_ItemClicked;
         }
 

@@ -65,6 +65,21 @@ namespace IntegratedVision.Tests
         }
 
         [Fact]
+        public void ADisposedDisplayTakesItsZoomItemsOffTheDisplaysOwnMenu()
+        {
+            TestHost.StartVision();
+            var display = new Cognex.InSight.EZBuilderView.EasyBuilderDisplay();
+            display.Display.ContextMenuStrip = new ContextMenuStrip();
+            display.Display.ContextMenuStrip.Items.Add("Own");
+            using (new DisplayControl(display))
+            {
+                Assert.Equal(3, display.Display.ContextMenuStrip.Items.Count);
+            }
+
+            Assert.Equal(new[] { "Own" }, display.Display.ContextMenuStrip.Items.Cast<ToolStripItem>().Select(i => i.Text));
+        }
+
+        [Fact]
         public void DisabledCommandsSayWhy()
         {
             TestHost.ConnectPartCam();
