@@ -246,12 +246,18 @@ namespace IntegratedVision
 
     /// <summary>
     /// Unchecks the button once through the base setter, since the override below discards every
-    /// write. Every instance adds a handler to the one shared static timer.
+    /// write. Every instance adds a handler to the one shared static timer until it is unbound.
     /// </summary>
     internal CommandBarActionObjectNoToggle(ABB.Robotics.RobotStudio.Environment.CommandBarButton button, CvsAction action, bool bindToEnabled, bool bindToEvent) : base(button, action, bindToEnabled, bindToEvent)
     {
       base.CheckedStatus = false;
       StateTimer.Elapsed += new ElapsedEventHandler(_stateTimer_Elapsed);
+    }
+
+    public override void Unbind()
+    {
+      base.Unbind();
+      StateTimer.Elapsed -= new ElapsedEventHandler(_stateTimer_Elapsed);
     }
 
     // Make sure that this always returns false. The state tracking code

@@ -105,6 +105,7 @@ namespace IntegratedVision
       Dictionary<CommandBarControlCollection, System.Xml.XPath.XPathNodeIterator> popups = new Dictionary<CommandBarControlCollection, System.Xml.XPath.XPathNodeIterator>();
 
       XPathDocument doc = new XPathDocument(s);
+      s.Dispose();
       XPathNavigator nav = doc.CreateNavigator();
       var ns = new XmlNamespaceManager(nav.NameTable);
       ns.AddNamespace("ns", "urn:abb-robotics-robotstudio-commandbarcontrols");
@@ -276,7 +277,10 @@ namespace IntegratedVision
     /// <param name="fileName"></param>
     public static void LoadHelpTexts(string fileName)
     {
-      LoadHelpTexts(new XPathDocument(LoadLocalizedXML(fileName)));
+      using (Stream s = LoadLocalizedXML(fileName))
+      {
+        LoadHelpTexts(new XPathDocument(s));
+      }
     }
 
 #pragma warning disable 612
@@ -310,7 +314,10 @@ namespace IntegratedVision
     ///<param name="contextTabs">List of context tab groups </param>
     public static void LoadRibbonTabs(string fileName, out ReadOnlyCollection<RibbonTab> tabs, out ReadOnlyCollection<RibbonContextTabGroup> contextTabs)
     {
-      LoadRibbonTabs(new XPathDocument(LoadLocalizedXML(fileName)), out tabs, out contextTabs);
+      using (Stream s = LoadLocalizedXML(fileName))
+      {
+        LoadRibbonTabs(new XPathDocument(s), out tabs, out contextTabs);
+      }
     }
 
 

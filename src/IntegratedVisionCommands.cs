@@ -1154,20 +1154,26 @@ namespace IntegratedVision
 
     private static void ExecuteFirmwareUpdate(ControllerCameraInfo camera)
     {
-      FirmwareUpdateDialog dialog = new FirmwareUpdateDialog(camera);
-      dialog.ShowDialog();
+      using (FirmwareUpdateDialog dialog = new FirmwareUpdateDialog(camera))
+      {
+        dialog.ShowDialog();
+      }
     }
 
     private static void ExecuteConfigure(ControllerObjectReference cameraRef)
     {
-      ConfigurationDialog configurationDialog = new ConfigurationDialog(cameraRef);
-      configurationDialog.ShowDialog();
+      using (ConfigurationDialog configurationDialog = new ConfigurationDialog(cameraRef))
+      {
+        configurationDialog.ShowDialog();
+      }
     }
 
     private static void ExecuteControllerUser(ControllerObjectReference cameraRef)
     {
-      ControllerUserDialog dialog = new ControllerUserDialog(cameraRef);
-      dialog.ShowDialog();
+      using (ControllerUserDialog dialog = new ControllerUserDialog(cameraRef))
+      {
+        dialog.ShowDialog();
+      }
     }
 
     private static void ExecuteProperties(ControllerObjectReference cameraRef)
@@ -1180,8 +1186,10 @@ namespace IntegratedVision
       // Camera data is refreshed before the dialog is built so the properties it shows are
       // current.
       cameraRef.RobControllerConnection.IntegratedVision.OnCamerasRefreshed();
-      PropertiesDialog dialog = new PropertiesDialog(cameraRef);
-      dialog.ShowDialog();
+      using (PropertiesDialog dialog = new PropertiesDialog(cameraRef))
+      {
+        dialog.ShowDialog();
+      }
     }
 
     private static void cmd_TrackCommandBarControl(object sender, TrackCommandBarControlEventArgs e)

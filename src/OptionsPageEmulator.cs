@@ -44,7 +44,7 @@ namespace IntegratedVision
         /// </summary>
         public OptionsPageEmulator()
         {
-            InitializeComponent(); Reset(false);
+            InitializeComponent(); Reset();
         }
 
         /// <summary>Applies the options on the control.</summary>
@@ -93,10 +93,10 @@ namespace IntegratedVision
         public void SetDefault()
         {
             // Changing the selection sets Modified to true even when the model stays the same, so
-            // it is recomputed here. Only the model is compared.
-            string current = (string)cmbModels.SelectedItem;
+            // it is recomputed here from the model and the version.
+            string current = (string)cmbModels.SelectedItem, currentVersion = (string)cmbVersions.SelectedItem;
             Reset(true);
-            Modified = (current != (string)cmbModels.SelectedItem);  // Check a change
+            Modified = (current != (string)cmbModels.SelectedItem) || (currentVersion != (string)cmbVersions.SelectedItem);  // Check a change
         }
 
         /// <summary>Has this Option Page errors?</summary>
