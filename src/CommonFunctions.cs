@@ -19,7 +19,7 @@ namespace IntegratedVision
         /// Default emulator model to use when creating new camera emulators.
         /// NOTE: Please verify that this model exists in the File Version camera emulator list.
         /// </summary>
-        public const EmulatorMode DEFAULT_EMULATOR_MODEL = (EmulatorMode)59;
+        public const EmulatorMode DEFAULT_EMULATOR_MODEL = EmulatorMode.IS7802M;
 
         /// <summary>
         /// Default folder name used in Record and Playback of Explorer.
@@ -74,7 +74,7 @@ namespace IntegratedVision
                 case RobHResult.SYS_CTRL_E_INVALIDARG:
                     error = Resources.SYS_CTRL_E_INVALIDARG;
                     break;
-                case (RobHResult)(-1073414146):
+                case RobHResult.SYS_CTRL_E_FAIL:
                     error = Resources.SYS_CTRL_E_FAIL;
                     break;
                 case RobHResult.SYS_CTRL_E_ALREADY_EXISTS:
@@ -147,7 +147,7 @@ namespace IntegratedVision
             ShowErrorMessage(message, owner);
         }
 
-        internal static void DebugLogMsg(string message, string detailedText = null, LogMessageSeverity msgSeverity = (LogMessageSeverity)1)
+        internal static void DebugLogMsg(string message, string detailedText = null, LogMessageSeverity msgSeverity = LogMessageSeverity.Warning)
         {
 #if DEBUG
             Debug.Print($"{message} - {detailedText ?? string.Empty}");

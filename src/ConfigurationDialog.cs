@@ -77,9 +77,9 @@ namespace IntegratedVision
         {
             pictureBoxWarning.Image = Images.Warning;
 
-            // This sensor type never gets its host name synced: the box is unchecked as well as
+            // An emulator never gets its host name synced: the box is unchecked as well as
             // hidden, so ApplyChanges only renames the camera on the controller.
-            if (CameraManager.GetSensorType(Camera) == (Cognex.InSight.Sensor.CvsHostType)3)
+            if (CameraManager.GetSensorType(Camera) == Cognex.InSight.Sensor.CvsHostType.Emulator)
             {
                 this.checkBoxHostName.Checked = false;
                 this.checkBoxHostName.Enabled = false;

@@ -231,7 +231,7 @@ namespace IntegratedVision
         private void SetDefaultOptions()
         {
             InSightOptions.Options.EmulatorStartupMode = EmulatorMode.Standard;
-            JobViewOptions.Options.RecordFolder = Path.Combine(CommonFunctions.AppDataPath, "RecordPlayback");
+            JobViewOptions.Options.RecordFolder = Path.Combine(CommonFunctions.AppDataPath, CommonFunctions.DEFAULT_RECORD_FOLDER);
             Options.BackupDirectory = Path.Combine(CommonFunctions.AppDataPath, "Backups");
             Options.AdminPassword = string.Empty;
             Options.StartupUserName = "admin";

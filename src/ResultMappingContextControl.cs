@@ -563,7 +563,7 @@ namespace IntegratedVision
         /// </summary>
         private void txt_KeyPress(object sender, KeyPressEventArgs e)
         {
-            if (e.KeyChar == 8)
+            if (e.KeyChar == (char)Keys.Back)
             {
                 // BackSpace is handled elsewhere.
                 return;
