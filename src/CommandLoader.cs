@@ -221,7 +221,7 @@ namespace IntegratedVision
               string cmbw = iter.Current.GetAttribute("width", "");
               if (!string.IsNullOrEmpty(cmbw))
               {
-                (cmb as CommandBarComboBox).Width = int.Parse(cmbw);
+                cmb.Width = int.Parse(cmbw);
               }
               cc = cmb;
               break;

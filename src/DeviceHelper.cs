@@ -22,10 +22,8 @@ namespace IntegratedVision
         /// </summary>
         public ControllerCameraInfo GetCamera(string sensorMacAddress) 
             => ControllerToCamerasMap.Values
-                                     .SelectMany(camList => camList, (camList, cam) => { return new { camList, cam }; })
-                                     .Where(c => c.cam.EqualsSensor(sensorMacAddress) )
-                                     .Select(c => c.cam)
-                                     .FirstOrDefault();
+                                     .SelectMany(camList => camList)
+                                     .FirstOrDefault(cam => cam.EqualsSensor(sensorMacAddress));
 
         /// <summary>
         /// Never returns null. A null or unknown controller gets a fresh empty list that is not

@@ -138,9 +138,7 @@ namespace IntegratedVision {
                     UpdateProgress(sensor.UpdateProgress, sensor.UpdateStatus);
                 });
 
-                var device = CurrentFUPModel;
-
-                var tasks = FWService.UpdateFirmware(new[] { device }, progressHandler, _cancelOperation.Token,
+                var tasks = FWService.UpdateFirmware(new[] { CurrentFUPModel }, progressHandler, _cancelOperation.Token,
                     textBoxUser.Text, textBoxPassword.Text, verifyUpdate: false, restoreDhcp: false).ToList();
 
                 while (tasks.Any()) {

@@ -26,7 +26,6 @@ using Cognex.InSight.EZBuilderView.Validation;
 using Cognex.InSight.Sensor;
 using Cognex.InSight.Web.WebDisplay.WebDisplayHelper;
 using IntegratedVision.Properties;
-using ABB.Robotics.RobotStudio.Controllers;
 
 namespace IntegratedVision
 {
@@ -1419,7 +1418,7 @@ namespace IntegratedVision
       CloseWindows();
 
       // Remove the Camera Command Buttons from the Navigation Pane
-      CommandBarPopup contextMenu = (CommandBarPopup)UIEnvironment.GetContextMenu(ControllerObjectSelectionTypes.FromControllerObjectType(ControllerObjectType.Camera));
+      CommandBarPopup contextMenu = UIEnvironment.GetContextMenu(ControllerObjectSelectionTypes.FromControllerObjectType(ControllerObjectType.Camera));
       // Separators added in Initialize are not removed here, and neither is kPropertiesCommandId's
       // twin id. That twin resolves to the same button, so it needs no separate removal.
       contextMenu.Controls.Remove(CommandBarButton.FromID(kConnectCommandId));
@@ -1428,7 +1427,7 @@ namespace IntegratedVision
       contextMenu.Controls.Remove(CommandBarButton.FromID(kPropertiesCommandId));
       contextMenu.Controls.Remove(CommandBarButton.FromID(kCameraRestartCommandId));
       contextMenu.Controls.Remove(CommandBarPopup.FromID(kCameraAdvancedPopupCommandId));
-      CommandBarPopup bridgeContextMenu = (CommandBarPopup)UIEnvironment.GetContextMenu(ControllerObjectSelectionTypes.FromControllerObjectType(ControllerObjectType.Bridge));
+      CommandBarPopup bridgeContextMenu = UIEnvironment.GetContextMenu(ControllerObjectSelectionTypes.FromControllerObjectType(ControllerObjectType.Bridge));
       bridgeContextMenu.Controls.Remove(CommandBarButton.FromID(kRefreshCamerasCommandId));
 
       EmulatorServices.Shutdown();

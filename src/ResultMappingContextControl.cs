@@ -910,7 +910,7 @@ namespace IntegratedVision
                 // A result is kept only if it is among the offered names; otherwise the row falls
                 // back to Constant with its default value, so a stale or missing result never
                 // stays selected.
-                if (((IList<string>)resultNames).Contains((string)result))
+                if (resultNames.Contains((string)result))
                 {
                     // Great.
                     var cell = resultCell as DataGridViewComboBoxCell;
@@ -1084,7 +1084,7 @@ namespace IntegratedVision
             // warning and {3, 4} gives the array-size warning.
             errorProviderResult.SetError(
                 labelResultingCamTarget,
-                multiplicities.Count() > 1 ? (multiplicities.Contains(1)
+                multiplicities.Count > 1 ? (multiplicities.Contains(1)
                     ? Properties.Resources.WarningResultDifferentValueSizes
                     : Properties.Resources.WarningResultDifferentArraySizes)
                 : string.Empty);

@@ -172,7 +172,7 @@ namespace IntegratedVision
         var groupName = (ezMgr.Groups.Length == 0) ? string.Empty : ezMgr.Groups[0];
         // First throws when no header carries this caption, for example when the group name is
         // empty.
-        var header = (CommandBarControl)toolGallery.GalleryControls.First(y => y.Caption == groupName);
+        var header = toolGallery.GalleryControls.First(y => y.Caption == groupName);
         var cmd = toolGallery.GalleryControls.IndexOf(header) + 1;
         toolGallery.GalleryControls.Insert(cmd, btn);
 
@@ -184,7 +184,7 @@ namespace IntegratedVision
       // Update category help strings
       foreach (var cat in toolSystem.ToolCategories)
       {
-        var header = (CommandBarControl)toolGallery.GalleryControls.FirstOrDefault(y => y.Caption == cat.CategoryName);
+        var header = toolGallery.GalleryControls.FirstOrDefault(y => y.Caption == cat.CategoryName);
         if (header != null)
           header.HelpText = cat.Description;
       }
@@ -278,7 +278,6 @@ namespace IntegratedVision
       gallery.GalleryControls.Insert(1, btn);
 
       // Update the recent items list
-      var k = btn;
       // Tools are remembered by the runtime type name of their manager. A tool that is already
       // listed keeps its place. With cRecentItems = 2, a third new name drops the oldest one at
       // index 2.
@@ -292,7 +291,7 @@ namespace IntegratedVision
       for (int j = gallery.GalleryControls.Count(), i = cRecentItems; i < j; i++)
         if (gallery.GalleryControls[i] is CommandBarHeader)
           break;
-        else if (gallery.GalleryControls[i] == k || i > cRecentItems)
+        else if (gallery.GalleryControls[i] == btn || i > cRecentItems)
         {
           gallery.GalleryControls.Remove(gallery.GalleryControls[i]);
           break;
