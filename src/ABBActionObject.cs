@@ -251,13 +251,13 @@ namespace IntegratedVision
     internal CommandBarActionObjectNoToggle(ABB.Robotics.RobotStudio.Environment.CommandBarButton button, CvsAction action, bool bindToEnabled, bool bindToEvent) : base(button, action, bindToEnabled, bindToEvent)
     {
       base.CheckedStatus = false;
-      StateTimer.Elapsed += new ElapsedEventHandler(_stateTimer_Elapsed);
+      StateTimer.Elapsed += new ElapsedEventHandler(StateTimer_Elapsed);
     }
 
     public override void Unbind()
     {
       base.Unbind();
-      StateTimer.Elapsed -= new ElapsedEventHandler(_stateTimer_Elapsed);
+      StateTimer.Elapsed -= new ElapsedEventHandler(StateTimer_Elapsed);
     }
 
     // Make sure that this always returns false. The state tracking code
@@ -326,7 +326,7 @@ namespace IntegratedVision
     /// Timers.Timer raises Elapsed on a thread-pool thread. Each instance locks its own object, so
     /// the lock does not serialise instances against one another.
     /// </summary>
-    void _stateTimer_Elapsed(object sender, ElapsedEventArgs e)
+    void StateTimer_Elapsed(object sender, ElapsedEventArgs e)
     {
       StateTimer.Stop();
       lock(theLock)

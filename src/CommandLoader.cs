@@ -83,14 +83,14 @@ namespace IntegratedVision
         var ext = Path.GetExtension(n);
         if (string.Compare(ext, ".png", true) == 0 || string.Compare(ext,".bmp",true) == 0)
         {
-          string name2 = Path.GetFileNameWithoutExtension(n);
+          string baseName = Path.GetFileNameWithoutExtension(n);
           string large = string.Empty;
-          if (name2.EndsWith(".Large"))
+          if (baseName.EndsWith(".Large"))
           {
             large = ".Large";
-            name2 = Path.GetFileNameWithoutExtension(name2);
+            baseName = Path.GetFileNameWithoutExtension(baseName);
           }
-          string dottedName = name2.Substring(name2.LastIndexOf('.') + 1);
+          string dottedName = baseName.Substring(baseName.LastIndexOf('.') + 1);
           Bitmap b = new Bitmap(resourceAssembly.GetManifestResourceStream(n));
           if (n.EndsWith(".bmp", StringComparison.OrdinalIgnoreCase))
             b.MakeTransparent();

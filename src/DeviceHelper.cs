@@ -205,7 +205,7 @@ namespace IntegratedVision
                 {
                     // Values the camera settings lack start as the not-retrieved text. They are
                     // replaced only for cameras matched to a vision system device below.
-                    var devInfo = new ControllerCameraInfo
+                    var cameraInfo = new ControllerCameraInfo
                     {
                         CameraIndex = item.CameraIndex.ToString(),
                         DefaultGateway = item.CurrentSettings.DefaultGateway,
@@ -226,7 +226,7 @@ namespace IntegratedVision
                         Url = Properties.Resources.PropNotRetreived
                     };
 
-                    cameraInfos.Add(devInfo);
+                    cameraInfos.Add(cameraInfo);
                 }
 
                 // A missing device node yields no children, leaving the placeholders in place.
@@ -248,23 +248,23 @@ namespace IntegratedVision
                         //  validated in some way.
                         //
 
-                        var devinfo = cameraInfos.FirstOrDefault(c => string.Compare(c.MACAddress, macAddress) == 0);
+                        var cameraInfo = cameraInfos.FirstOrDefault(c => string.Compare(c.MACAddress, macAddress) == 0);
 
                         // Unlike EqualsSensor, this match is case-sensitive and does not convert
                         // dashes. Devices with no matching camera are skipped.
-                        if (null == devinfo)
+                        if (null == cameraInfo)
                         {
                             continue;
                         }
 
-                        devinfo.ControllerDeviceName = cameraDevice.Name;
+                        cameraInfo.ControllerDeviceName = cameraDevice.Name;
                         // A device named CAM1 gives the controller URL followed by
                         // "/VISIONSYSTEM/CAM1".
-                        devinfo.Url = controller.Url + "/VISIONSYSTEM/" + cameraDevice.Name;
-                        devinfo.CameraModel = await conn.RobData.TryGetValue(urlPrefix + "_CAMERA_MODEL");
-                        devinfo.CommunicationTimeout = await conn.RobData.TryGetValue(urlPrefix + "_COMMUNICATION_TIMEOUT");
-                        devinfo.FirmwareVersion = await conn.RobData.TryGetValue(urlPrefix + "_FW_VERSION");
-                        devinfo.SerialNumber = await conn.RobData.TryGetValue(urlPrefix + "_SERIAL_NUMBER");
+                        cameraInfo.Url = controller.Url + "/VISIONSYSTEM/" + cameraDevice.Name;
+                        cameraInfo.CameraModel = await conn.RobData.TryGetValue(urlPrefix + "_CAMERA_MODEL");
+                        cameraInfo.CommunicationTimeout = await conn.RobData.TryGetValue(urlPrefix + "_COMMUNICATION_TIMEOUT");
+                        cameraInfo.FirmwareVersion = await conn.RobData.TryGetValue(urlPrefix + "_FW_VERSION");
+                        cameraInfo.SerialNumber = await conn.RobData.TryGetValue(urlPrefix + "_SERIAL_NUMBER");
                     }
                     catch (Exception exConvert)
                     {

@@ -54,8 +54,8 @@ namespace IntegratedVision
             {
             }
 
-            string assemblyFolder = Cognex.Explorer.InSight.InSightOptions.Options.CustomEmulatorPath;
-            string emulatorPath = Path.Combine(assemblyFolder, EmulatorExecutable);
+            string customEmulatorFolder = Cognex.Explorer.InSight.InSightOptions.Options.CustomEmulatorPath;
+            string emulatorPath = Path.Combine(customEmulatorFolder, EmulatorExecutable);
             // The path is only repaired when the configured folder has no executable. The order
             // is: configured folder, then the newest version subfolder under EmulatorPath, then
             // EmulatorPath itself.
@@ -221,7 +221,7 @@ namespace IntegratedVision
             {
                 currentSessionId = current.SessionId;
             }
-            Process tempProc = null;
+            Process foundEmulator = null;
             Process[] processes = Process.GetProcessesByName("In-Sight");
             foreach (Process p in processes)
             {
@@ -230,7 +230,7 @@ namespace IntegratedVision
                 // earlier in the list.
                 if (CameraEmulator != null && p.Id == CameraEmulator.Id) // Look for process that we started first
                 {
-                    tempProc = CameraEmulator;
+                    foundEmulator = CameraEmulator;
                     break;
                 }
                 // Process name matches, not one we started, look for one in our Windows Session
@@ -242,7 +242,7 @@ namespace IntegratedVision
                     try
                     {
                         IntegratedVisionAddIn.LogMessage(String.Format(Resources.InfoCameraDetected, p.MainModule.FileName), false);
-                        tempProc = p;
+                        foundEmulator = p;
                         break;
                     }
                     catch
@@ -251,13 +251,13 @@ namespace IntegratedVision
                     }
                 }
             }
-            foreach (Process p in processes.Where(x => x != tempProc))
+            foreach (Process p in processes.Where(x => x != foundEmulator))
             {
                 p.Dispose();
             }
             // Something new happened, let's re-assign CameraEmulator which may have returned null.
-            if(tempProc != CameraEmulator)
-                CameraEmulator = tempProc;
+            if(foundEmulator != CameraEmulator)
+                CameraEmulator = foundEmulator;
 
             // If no emulator is found, a new one is started. This makes the timer restart the
             // emulator within about one second after it exits.

@@ -348,7 +348,7 @@ namespace IntegratedVision {
                     return;
                 }
 
-                var progressHandler2 = new Progress<SensorModel>(sensor => {
+                var compareProgressHandler = new Progress<SensorModel>(sensor => {
 
                     // An empty status becomes null, so UpdateProgress keeps the current label
                     // text.
@@ -358,7 +358,7 @@ namespace IntegratedVision {
 
                 // Compare device against list of firmware versions    
                 var taskList = FWService.GetDeviceFirmware(new[] { selectedSensor },
-                    progressHandler2, _cancelOperation.Token, fileList, textBoxUser.Text, textBoxPassword.Text).ToList();
+                    compareProgressHandler, _cancelOperation.Token, fileList, textBoxUser.Text, textBoxPassword.Text).ToList();
 
                 while (taskList.Any()) {
 

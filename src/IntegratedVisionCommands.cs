@@ -1444,47 +1444,47 @@ namespace IntegratedVision
     {
       EasyBuilderState state = EasyBuilderControls.ContextPane.State;
 
-      string cachedState;
+      string stateCaption;
 
       switch (state)
       {
         case EasyBuilderState.DisplayAndRecord:
-          cachedState = Resources.StateDisplayAndRecord;
+          stateCaption = Resources.StateDisplayAndRecord;
           break;
         case EasyBuilderState.Locate:
-          cachedState = Resources.StateVisionTool;
+          stateCaption = Resources.StateVisionTool;
           break;
         case EasyBuilderState.GetStarted:
-          cachedState = Resources.StateGetStarted;
+          stateCaption = Resources.StateGetStarted;
           break;
         case EasyBuilderState.Inspection:
-          cachedState = Resources.StateVisionTool;
+          stateCaption = Resources.StateVisionTool;
           break;
         case EasyBuilderState.RunMyJob:
-          cachedState = Resources.StateRunMyJob;
+          stateCaption = Resources.StateRunMyJob;
           break;
         case EasyBuilderState.SaveMyJob:
-          cachedState = Resources.StateSaveMyJob;
+          stateCaption = Resources.StateSaveMyJob;
           break;
         case EasyBuilderState.SetUpCommunication:
-          cachedState = Resources.StateSetUpCommunication;
+          stateCaption = Resources.StateSetUpCommunication;
           break;
         case EasyBuilderState.SetUpDiscreteInputs:
-          cachedState = Resources.StateSetUpDiscreteInputs;
+          stateCaption = Resources.StateSetUpDiscreteInputs;
           break;
         case EasyBuilderState.SetUpDiscreteOutputs:
-          cachedState = Resources.StateSetUpDiscreteOutputs;
+          stateCaption = Resources.StateSetUpDiscreteOutputs;
           break;
         case EasyBuilderState.SetUpImage:
-          cachedState = Resources.StateSetUpImage;
+          stateCaption = Resources.StateSetUpImage;
           break;
         default:
           // Steps with no resource string show the enum name, so a new state still gets a caption.
-          cachedState = state.ToString();
+          stateCaption = state.ToString();
           break;
       }
 
-      return $"{Resources.CaptionContext} - {cachedState}";
+      return $"{Resources.CaptionContext} - {stateCaption}";
     }
 
     private static void UpdateShowImmediateFeedbackActualState()

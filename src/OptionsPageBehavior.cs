@@ -92,18 +92,18 @@ namespace IntegratedVision {
 
         void Reset(bool setDefault) {
 
-            var f = (setDefault ? (bool)ABB.Robotics.RobotStudio.Options.GetDefaultValue("RobotStudio", "IntegratedVision.ShowImmediateFeedback") : (bool)ABB.Robotics.RobotStudio.Options.GetValue("RobotStudio", "IntegratedVision.ShowImmediateFeedback"));
-            checkBoxImmediateFeedback.Checked = f;
+            var feedback = (setDefault ? (bool)ABB.Robotics.RobotStudio.Options.GetDefaultValue("RobotStudio", "IntegratedVision.ShowImmediateFeedback") : (bool)ABB.Robotics.RobotStudio.Options.GetValue("RobotStudio", "IntegratedVision.ShowImmediateFeedback"));
+            checkBoxImmediateFeedback.Checked = feedback;
 
-            var pw = (setDefault ? false : ExplorerOptions.Options.RememberLogonPassword);
-            checkBoxRememberPassword.Checked = pw;
+            var rememberPassword = (setDefault ? false : ExplorerOptions.Options.RememberLogonPassword);
+            checkBoxRememberPassword.Checked = rememberPassword;
 
             // Defaults change only the checkboxes. Keeping the originals leaves Modified true
             // wherever a default differs from the stored value, and Reset can still restore them.
             if (setDefault == false) {
 
-                OriginalFeedback = f;
-                OriginalPassword = pw;
+                OriginalFeedback = feedback;
+                OriginalPassword = rememberPassword;
             }
         }
 

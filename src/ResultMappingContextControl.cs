@@ -396,10 +396,10 @@ namespace IntegratedVision
             // changed. The single save happens at the end.
             Updating = true;
 
-            string address = ResultMappingService.Instance.CreateItemTypeName(EZSystem);
-            var itemType = new ItemType(address, 1, new List<Component>());
+            string itemTypeName = ResultMappingService.Instance.CreateItemTypeName(EZSystem);
+            var itemType = new ItemType(itemTypeName, 1, new List<Component>());
 
-            var item = new ListViewItem(address);
+            var item = new ListViewItem(itemTypeName);
             item.Name = item.Text;
             item.Tag = itemType;
             lstItemTypes.Items.Add(item);
@@ -964,14 +964,14 @@ namespace IntegratedVision
                 result = Component.GetDefaultValue(dataType);
             }
 
-            var resultCell2 = resultCell as DataGridViewTextBoxCell;
-            if (resultCell2 == null)
+            var textCell = resultCell as DataGridViewTextBoxCell;
+            if (textCell == null)
             {
-                resultCell2 = new DataGridViewTextBoxCell();
-                newCell = resultCell2;
+                textCell = new DataGridViewTextBoxCell();
+                newCell = textCell;
             }
-            resultCell2.Value = result;
-            valueCell.Value = resultCell2.Value.ToString();
+            textCell.Value = result;
+            valueCell.Value = textCell.Value.ToString();
 
             Updating = alreadyUpdating;
 
@@ -1021,9 +1021,9 @@ namespace IntegratedVision
         private void CheckMultiplicity()
         {
             bool canSave = true;
-            string lastName = null;
-            var cells = new List<DataGridViewCell>();
-            var cells2 = new List<DataGridViewCell>();
+            string lastGroup = null;
+            var groupCells = new List<DataGridViewCell>();
+            var resultCells = new List<DataGridViewCell>();
             var multiplicities = new List<int>();
             foreach (DataGridViewRow row in grdMapping.Rows)
             {
@@ -1031,22 +1031,22 @@ namespace IntegratedVision
                 {
                     cell.ErrorText = null;
                 }
-                var cell1 = (DataGridViewComboBoxCell)row.Cells[colResultGroup.Index];
-                var group = cell1.EditedFormattedValue.ToString();
+                var groupCell = (DataGridViewComboBoxCell)row.Cells[colResultGroup.Index];
+                var group = groupCell.EditedFormattedValue.ToString();
                 if (!RapidLanguageUtils.IsValidRapidString(group))
                 {
-                    cell1.ErrorText = string.Format(Properties.Resources.ErrorInvalidRapidSentence, group);
+                    groupCell.ErrorText = string.Format(Properties.Resources.ErrorInvalidRapidSentence, group);
                 }
                 if (group == StringConstant)
                 {
                     continue;
                 }
 
-                if (row.Cells[colResult.Index] is DataGridViewComboBoxCell cell2)
+                if (row.Cells[colResult.Index] is DataGridViewComboBoxCell resultCell)
                 {
-                    var result = cell2.EditedFormattedValue.ToString();
+                    var result = resultCell.EditedFormattedValue.ToString();
                     // Mono formats the cell with the tag name, not the display name.
-                    var item = cell2.Items.Cast<ResultItem>().SingleOrDefault(x => x.DisplayName == result || x.TagName == result);
+                    var item = resultCell.Items.Cast<ResultItem>().SingleOrDefault(x => x.DisplayName == result || x.TagName == result);
                     if (item != null)
                     {
                         int multiplicity = item.Multiplicity;
@@ -1058,10 +1058,10 @@ namespace IntegratedVision
                         {
                             // Example: rows mapped to results of sizes 3 and 3 from group A are
                             // accepted, but one from group A and one from group B both fail.
-                            canSave = canSave && (lastName == null || lastName == group);
-                            lastName = group;
-                            cells.Add(cell1);
-                            cells2.Add(cell2);
+                            canSave = canSave && (lastGroup == null || lastGroup == group);
+                            lastGroup = group;
+                            groupCells.Add(groupCell);
+                            resultCells.Add(resultCell);
                         }
                     }
                 }
@@ -1069,11 +1069,11 @@ namespace IntegratedVision
             if (!canSave)
             {
                 string errorText = Properties.Resources.ErrorConflictingSelections;
-                foreach (DataGridViewCell cell in cells)
+                foreach (DataGridViewCell cell in groupCells)
                 {
                     cell.ErrorText = errorText;
                 }
-                foreach (DataGridViewCell cell in cells2)
+                foreach (DataGridViewCell cell in resultCells)
                 {
                     cell.ErrorText = errorText;
                 }
@@ -1106,7 +1106,7 @@ namespace IntegratedVision
             Updating = true;
 
             var components = new List<Component>();
-            int results = 1;
+            int resultsPerComponent = 1;
             foreach (DataGridViewRow row in grdMapping.Rows)
             {
                 var group = row.Cells[colResultGroup.Index].Value.ToString().Trim();
@@ -1157,9 +1157,9 @@ namespace IntegratedVision
                     int multiplicity = result.Multiplicity;
                     // ResultsPerComponent becomes the largest multiplicity over all rows. Example:
                     // rows with multiplicities 1, 3 and 3 give 3.
-                    if (multiplicity > results)
+                    if (multiplicity > resultsPerComponent)
                     {
-                        results = multiplicity;
+                        resultsPerComponent = multiplicity;
                     }
                     var tag = ResultMappingService.Instance.GetTag(EZSystem, group, value);
                     // Results that depend on A0 are written as tags and all others as constant
@@ -1180,7 +1180,7 @@ namespace IntegratedVision
 
             itemType.Components = components;
             itemType.ComponentCount = components.Count;
-            itemType.ResultsPerComponent = results;
+            itemType.ResultsPerComponent = resultsPerComponent;
         }
 
         private void UpdateCameraMapping(bool updateFromGrid = true)

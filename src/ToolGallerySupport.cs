@@ -43,20 +43,20 @@ namespace IntegratedVision
       InitializeOptions();
 
       // Hook up the locate part gallery events
-      var gal = CommandBarGalleryPopup.FromID("LocatePartGallery");
-      gal.ShowDisabledItems = false;
+      var locateGallery = CommandBarGalleryPopup.FromID("LocatePartGallery");
+      locateGallery.ShowDisabledItems = false;
       // Manual mode keeps the host from changing the gallery's enabled state, so this code
       // controls it.
-      gal.Enabled = CommandBarPopupEnableMode.Manual; // Stop RobotStudio from updating
-      gal.UpdateContent += LocatePartGallerySupport_UpdateContent;
-      gal.TrackCommandBarControl += ToolGallerySupport_TrackCommandBarControl;
+      locateGallery.Enabled = CommandBarPopupEnableMode.Manual; // Stop RobotStudio from updating
+      locateGallery.UpdateContent += LocatePartGallerySupport_UpdateContent;
+      locateGallery.TrackCommandBarControl += ToolGallerySupport_TrackCommandBarControl;
 
       // Hook up inspect part gallery events
-      var gal2 = CommandBarGalleryPopup.FromID("InspectPartGallery");
-      gal2.ShowDisabledItems = false;
-      gal2.Enabled = CommandBarPopupEnableMode.Manual; // Stop RobotStudio from updating
-      gal2.UpdateContent += InspectPartGallerySupport_UpdateContent;
-      gal2.TrackCommandBarControl += ToolGallerySupport_TrackCommandBarControl;
+      var inspectGallery = CommandBarGalleryPopup.FromID("InspectPartGallery");
+      inspectGallery.ShowDisabledItems = false;
+      inspectGallery.Enabled = CommandBarPopupEnableMode.Manual; // Stop RobotStudio from updating
+      inspectGallery.UpdateContent += InspectPartGallerySupport_UpdateContent;
+      inspectGallery.TrackCommandBarControl += ToolGallerySupport_TrackCommandBarControl;
 
       CameraManager.CurrentDisplayChanged += new EventHandler(CameraManager_CurrentDisplayChanged);
     }
@@ -173,8 +173,8 @@ namespace IntegratedVision
         // First throws when no header carries this caption, for example when the group name is
         // empty.
         var header = toolGallery.GalleryControls.First(y => y.Caption == groupName);
-        var cmd = toolGallery.GalleryControls.IndexOf(header) + 1;
-        toolGallery.GalleryControls.Insert(cmd, btn);
+        var index = toolGallery.GalleryControls.IndexOf(header) + 1;
+        toolGallery.GalleryControls.Insert(index, btn);
 
         // add to recent items if needed
         if (ToolIsInRecentList(ezMgr, inspection))
@@ -232,12 +232,12 @@ namespace IntegratedVision
     internal static void Shutdown()
     {
       ToolSelection = null;
-      var gal = CommandBarGalleryPopup.FromID("LocatePartGallery");
-      gal.UpdateContent -= LocatePartGallerySupport_UpdateContent;
-      gal.TrackCommandBarControl -= ToolGallerySupport_TrackCommandBarControl;
-      var gal2 = CommandBarGalleryPopup.FromID("InspectPartGallery");
-      gal2.UpdateContent -= InspectPartGallerySupport_UpdateContent;
-      gal2.TrackCommandBarControl -= ToolGallerySupport_TrackCommandBarControl;
+      var locateGallery = CommandBarGalleryPopup.FromID("LocatePartGallery");
+      locateGallery.UpdateContent -= LocatePartGallerySupport_UpdateContent;
+      locateGallery.TrackCommandBarControl -= ToolGallerySupport_TrackCommandBarControl;
+      var inspectGallery = CommandBarGalleryPopup.FromID("InspectPartGallery");
+      inspectGallery.UpdateContent -= InspectPartGallerySupport_UpdateContent;
+      inspectGallery.TrackCommandBarControl -= ToolGallerySupport_TrackCommandBarControl;
 
       CameraManager.CurrentDisplayChanged -= new EventHandler(CameraManager_CurrentDisplayChanged);
 
@@ -303,7 +303,7 @@ namespace IntegratedVision
     /// </summary>
     private const int cRecentItems = 2;
 
-    // Initializes the gallery's Recent Tools option from the user's local con
+    // Initializes the gallery's Recent Tools option from the user's local configuration
     static void InitializeOptions()
     {
       // The defaults apply only when the user has no saved value yet.
