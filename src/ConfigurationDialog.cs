@@ -163,7 +163,7 @@ namespace IntegratedVision
                         return false;
                     }
                     if (!CameraReference.RobControllerConnection.IsConnected)
-                        {
+                    {
                         CommonFunctions.ShowErrorMessage(Resources.ErrorFailedControllerDisconnected, this);
                         return false;
                     }

@@ -77,7 +77,7 @@ namespace IntegratedVision
             try
             {
                 await AddController(e.Controller);
-			}
+            }
             catch
             {}
         }
@@ -195,7 +195,7 @@ namespace IntegratedVision
             if (conn == null || !conn.IsConnected) { return cameraInfos; }
             try
             {
-                 var hasIntegratedVision = await conn.IntegratedVision.IsOptionPresent();
+                var hasIntegratedVision = await conn.IntegratedVision.IsOptionPresent();
 
                 if (!hasIntegratedVision) { return cameraInfos; }
 
