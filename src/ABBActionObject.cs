@@ -314,7 +314,7 @@ namespace IntegratedVision
 
         RobotStudio calls the CommandGateway a bazillion times and causes
         the toolbar buttons to appear down - this causes them to cycle
-        on and off rapidly because of the way ABBAdactionObject controls
+        on and off rapidly because of the way ABBActionObject controls
         the checked state.. it rapidly becomes unpresable -  This code
         should take care of some of that problem.
     */
