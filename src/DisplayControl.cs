@@ -58,10 +58,14 @@ namespace IntegratedVision
                 // disposal.
                 EzbDisplay.Display.ImageOrientationChanged -= InSightDisplay_ImageOrientationChanged;
                 EzbDisplay.Display.MouseDown -= InSightDisplay_MouseDown;
-                // The menu may be the display's own, so the zoom items and their handler leave it.
-                MenuStrip.ItemClicked -= MenuStrip_ItemClicked;
-                MenuStrip.Items.RemoveByKey("ZoomIn");
-                MenuStrip.Items.RemoveByKey("ZoomOut");
+                // The menu may be the display's own, so the zoom items and their handler leave it;
+                // it is another managed object, which the finalizer leaves alone.
+                if (disposing)
+                {
+                    MenuStrip.ItemClicked -= MenuStrip_ItemClicked;
+                    MenuStrip.Items.RemoveByKey("ZoomIn");
+                    MenuStrip.Items.RemoveByKey("ZoomOut");
+                }
                 EzbDisplay = null;
             }
 
